@@ -1,0 +1,9 @@
+using System.Data;
+
+namespace Configurator.Interfaces
+{
+  public interface IEntityState
+  {
+    EntityState EntityState { get; }
+  }
+}

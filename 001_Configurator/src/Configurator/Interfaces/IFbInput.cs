@@ -1,0 +1,22 @@
+using Configurator.Model;
+using Renlenor.Metadata;
+using System.Xml.Serialization;
+using MinoVel.Entities;
+using Configurator.Model.DataStorage;
+
+namespace Configurator.Interfaces
+{
+  public interface IFbInput : IFbLeg
+  {
+    /// <summary>
+    /// Значение по умолчанию
+    /// </summary>
+    Variant DefValue
+    {
+      get;
+      set;
+    }
+
+  }
+
+}

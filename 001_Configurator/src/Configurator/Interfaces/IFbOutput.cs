@@ -1,0 +1,21 @@
+using Configurator.Model;
+using Renlenor.Metadata;
+using System.Xml.Serialization;
+using Configurator.Model.DataStorage;
+using MinoVel.Entities;
+
+namespace Configurator.Interfaces
+{
+  public interface IFbOutput : IFbLeg
+  {
+    /// <summary>
+    /// Что человек может придумать для этого входа/выхода
+    /// </summary>
+    string HumanName
+    {
+      get;
+      set;
+    }
+
+  }
+}

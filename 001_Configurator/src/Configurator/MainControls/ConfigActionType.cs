@@ -1,0 +1,9 @@
+namespace Configurator.MainControls
+{
+  public enum ConfigActionType
+  {
+    None,
+    Save,
+    Write
+  }
+}

@@ -1,0 +1,8 @@
+namespace Configurator.MainControls.Controls
+{
+  public enum LineMenuAction
+  {
+    GoToSource,
+    GoToDestination,
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Windows;
+
+namespace Configurator.MainControls.Controls
+{
+  public class LineMenuActionEventArgs : EventArgs
+  {
+    public LineMenuAction Action { get; set; }
+  }
+}

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using Configurator.Enums;
+using Configurator.Interfaces;
+using Configurator.Model;
+using Configurator.Model.DataStorage;
+using Renlenor.Arm.Display.Interfaces;
+using Newtonsoft.Json;
+using System.Runtime.Serialization;
+
+namespace Configurator.NewModel
+{
+	[DataContract(Namespace = "aaa")]
+	public class TemplateInput : IFbInput
+	{
+		[DataMember]
+		public Guid Id { get; set; }
+		[DataMember]
+		public string Name { get; set; }
+		[DataMember]
+		public string Description { get; set; }
+		[DataMember]
+		public byte Order { get; set; }
+		[DataMember]
+		public ushort MaxArrayLength { get; set; }
+		[DataMember]
+		public string DefaultValue { get; set; }
+		[DataMember]
+		public DataType DataType { get; set; }
+		[DataMember]
+		public ushort ArraySize { get; set; }
+		[DefaultValue(null)]
+		[DataMember(EmitDefaultValue = false)]
+		public List<DataType> AllowedTypes{ get; set;} 
+
+		public Variant DefValue
+		{
+			get { return DefaultValue; }
+			set { DefaultValue = value.AsString; }
+		}
+
+		public ushort MaxArraySize
+		{
+			get { return MaxArrayLength; }
+			set { MaxArrayLength = value; }
+		}
+
+		short IFbLeg.Order
+		{
+			get { return Order; }
+			set { Order = (byte) value; }
+		}
+
+		public IEnumerable<DataType> AcceptableDataTypes
+		{
+			get { return AllowedTypes; }
+		}
+
+		public void AddAcceptableDataType(DataType dt)
+		{
+			AllowedTypes.Add(dt);
+		}
+
+		public void RemoveAcceptableDataType(DataType dt, DataModel dm = null)
+		{
+			AllowedTypes.Remove(dt);
+		}
+
+
+		#region IFbInput Members
+
+		public Direction Direction { get { return Direction.In; } }
+
+		#endregion
+
+		[JsonIgnore]
+		public byte Flags { get; set; }
+	}
+}

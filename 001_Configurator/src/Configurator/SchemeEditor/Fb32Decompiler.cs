@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Configurator.Enums;
+using Configurator.ImportExport;
+using Configurator.ImportExport.ConfigReverse;
+using Configurator.Interfaces;
+using Configurator.Model;
+using Configurator.SchemeEditor;
+using Renlenor.Controls.SchemeEditor;
+
+namespace Configurator.SchemeEditor
+{
+    public static class Fb32Decompiler
+    {
+        public static List<BodyFB> Decompile(byte[] binary)
+        {
+            int size = Math.Min((binary[0] << 8) + binary[1], binary.Length);
+            int sizeHeader = (binary[2] << 8) + binary[3];
+            int sizeBody = size - (sizeHeader + 9);
+
+            List<BodyFB> allFB = new List<BodyFB>();
+
+            for (int i = 4; i < 7 + sizeHeader + sizeBody; i++)
+            {
+                if ((i >= 4 && i < 4 + sizeHeader) || (i >= 7 + sizeHeader && i < 7 + sizeHeader + sizeBody))
+                {
+                    int codeFB = (binary[i] << 8) + binary[i + 1];
+                    bool IsRuntime = i < 4 + sizeHeader ? false : true;
+                    List<FBTemplateVM> findFB = App.FbTemplates.Where(v => v.FbType == codeFB).Where(v => v.IsRuntime == IsRuntime).ToList();
+                    List<BodyLegs> listInput = new List<BodyLegs>();
+
+                    byte numLegs = 0;
+
+                    i = i + 2;
+                    do
+                    {
+                        //проверяем на ошибку
+                        bool error = (binary[i] & 0x4) == 0x4;
+                        //находим тип регистра
+                        int bufType = (binary[i] & 0x03);
+                        double valueConst = 0;
+                        RegType regType = RegType.Const;
+                        DataType dataType = DataType.BIT;
+                        int errVal = 0;
+                        switch (bufType)
+                        {
+                            case 0:
+                                regType = RegType.Const;
+                                break;
+                            case 1:
+                                regType = RegType.Input;
+                                break;
+                            case 2:
+                                regType = RegType.Output;
+                                break;
+                            case 3:
+                                regType = RegType.Variable;
+                                break;
+                        }
+                        int bufData = (binary[i] >> 5);
+                        i = i + 1;
+                        switch (bufData)
+                        {
+                            case 0: dataType = DataType.BIT; break;
+                            case 1: dataType = DataType.UINT_08; break;
+                            case 2: dataType = DataType.UINT_16; break;
+                            case 3: dataType = DataType.UINT_32; break;
+                            case 4: dataType = DataType.FLOAT; break;
+                            case 5: dataType = DataType.TIME; break;
+                        }
+                        if (!error)
+                        {
+                            if (regType == RegType.Const)
+                            {
+                                switch (bufData)
+                                {
+                                    case 0:
+                                        {
+                                            valueConst = binary[i];
+                                            i = i + 1;
+                                            break;
+                                        }
+                                    case 1:
+                                        {
+                                            valueConst = binary[i];
+                                            i = i + 1;
+                                            break;
+                                        }
+                                    case 2:
+                                        {
+                                            valueConst = (binary[i] * 256) + binary[i + 1];
+                                            i = i + 2;
+                                            break;
+                                        }
+                                    case 3:
+                                        {
+                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
+                                            i = i + 4;
+                                            break;
+                                        }
+                                    case 5:
+                                        {
+                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
+                                            i = i + 4;
+                                            break;
+                                        }
+                                    case 4:
+                                        {
+                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
+                                            if (valueConst != 0)
+                                            {
+                                                int exponentFloat = (binary[i] << 1) + (binary[i + 1] >> 7);
+                                                int mantissaHigh = 128 | binary[i + 1];
+
+                                                if ((binary[i + 2] == 0) && (binary[i + 3] == 0))
+                                                {
+                                                    valueConst = Math.Pow(-1, (int)valueConst >> 31) * Math.Pow(2, exponentFloat - 127 - 7) * mantissaHigh;
+                                                }
+                                                else
+                                                {
+                                                    double fltMant = Convert.ToDouble("1," + Convert.ToString(mantissaHigh, 2) + Convert.ToString(binary[i + 2], 2));
+                                                    int fltMant2 = Convert.ToInt32((fltMant.ToString()).Substring(2, fltMant.ToString().Length - 2), 2);
+
+                                                    valueConst = Math.Pow(-1, (int)valueConst >> 31) * Math.Pow(2, exponentFloat - 130 - fltMant.ToString().Length) * fltMant2;
+                                                }
+                                            }
+
+                                            i = i + 4;
+                                            break;
+                                        }
+                                    default:
+                                        break;
+
+                                }
+                            }
+                            else
+                            {
+                                valueConst = ((binary[i] * 256) + binary[i + 1]);
+                                i = i + 2;
+                            }
+                        }
+                        else
+                        {
+                            errVal = (binary[i] * 256) + binary[i + 1];
+                            valueConst = ((binary[i + 2] * 256) + binary[i + 3]);
+                            i = i + 4;
+                        }
+
+
+                        numLegs++;
+                        listInput.Add(new BodyLegs(dataType, regType, error, numLegs, valueConst, errVal));
+
+                    } while (binary[i] != 0xFF);
+
+                    BodyFB fb = new BodyFB(codeFB, IsRuntime, listInput);
+                    allFB.Add(fb);
+
+                }
+            }
+
+            return allFB;
+        }
+
+
+        public static void Decompile(byte[] binary, ISchemeVM model)
+        {
+            List<BodyFB> fbs = Decompile(binary);
+
+            for (int i = 0; i < fbs.Count; i++)
+            {
+                var itemFB = fbs[i];
+                var inputs = itemFB.Input;
+                var outputs = itemFB.Output;
+                List<SchemeItemVM> listFB = model.FBs.Where(v=>v.FbType != 0).OrderBy(v => v.Order).OrderBy(v=>v.IsRuntime).ToList();
+                var fb = listFB[i];
+                for (int j = 0; j < fb.Inputs.Count(); j++)
+                {
+                    if (inputs[j].RegType == RegType.Const)
+                        fb.Inputs.ElementAt(j).CurrentValue = (Variant)(double)fbs[i].Input[j].Value;
+                    else
+                        fb.Inputs.ElementAt(j).Adress = (ushort)fbs[i].Input[j].Value;
+                }
+                for (int j = 0; j < fb.Outputs.Count(); j++)
+                {
+                    fb.Outputs.ElementAt(j).Adress = (ushort)outputs[j].Value;
+                }
+            }
+            foreach (var fb in model.FBs)
+            {
+                foreach (var leg in fb.AllLegs)
+                {
+                    if ((!leg.Adress.HasValue) && string.IsNullOrWhiteSpace(leg.PreferredAddress))
+                    {
+                        var id = model.ConnectionLines.Values.FirstOrDefault(v => v.SourcePoint == leg) as LineVM;
+                        if (id != null && id.DestinationPoint is ConnectionPointVM)
+                        {
+                            leg.Adress = (id.DestinationPoint as ConnectionPointVM).Adress;
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

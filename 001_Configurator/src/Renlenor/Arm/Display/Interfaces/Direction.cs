@@ -1,0 +1,10 @@
+namespace Renlenor.Arm.Display.Interfaces
+{
+  public enum Direction : int
+  {
+    In,
+    Out,
+    None,
+    Any
+  }
+}

@@ -1,0 +1,8 @@
+namespace Renlenor.Controls.SchemeEditor
+{
+  public enum CrcType
+  {
+    Crc16,
+    Crc32
+  }
+}

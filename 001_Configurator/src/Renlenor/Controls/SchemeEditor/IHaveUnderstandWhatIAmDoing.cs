@@ -1,0 +1,9 @@
+namespace Renlenor.Controls.SchemeEditor
+{
+  public enum IHaveUnderstandWhatIAmDoing
+  {
+    IDonUnderstandWhatAreYouTalkingAbout,
+    No,
+    Yes
+  }
+}

@@ -1,0 +1,9 @@
+namespace Renlenor.Controls.SchemeEditor
+{
+  public enum MouseMode
+  {
+    None,
+    Drag,
+    Connect
+  }
+}

@@ -1,0 +1,7 @@
+using System.Xml.Serialization;
+
+namespace Renlenor.Controls.SchemeEditor
+{
+  public delegate void PropertyValueChange(object sender, PropertyOldValueChanged e);
+
+}

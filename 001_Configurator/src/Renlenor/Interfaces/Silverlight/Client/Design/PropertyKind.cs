@@ -1,0 +1,9 @@
+namespace Renlenor.Interfaces.Silverlight.Client.Design
+{
+  public enum PropertyKind
+  {
+    Unknown,
+    PropertyInfo,
+    DependencyProperty
+  }
+}

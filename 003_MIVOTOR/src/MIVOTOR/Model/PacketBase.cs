@@ -1,0 +1,7 @@
+namespace MIVOTOR.Model
+{
+    public class PacketBase
+    {
+        public byte[] data;
+    }
+}

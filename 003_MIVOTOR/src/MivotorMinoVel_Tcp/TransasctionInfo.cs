@@ -1,0 +1,9 @@
+namespace MivotorMinoVel_Tcp
+{
+    public class TransasctionInfo
+    {
+        public byte transactionNumber;
+        public byte transactionLength;
+        public byte transactionItemNumber;
+    }
+}
