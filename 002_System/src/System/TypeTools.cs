@@ -3,7 +3,7 @@ namespace System
   public static class TypeTools
   {
     //---------------------------------------------------------------------------
-    public static byte GetTypeLength(string typeName)
+    public static byte GetTypeLength(this string typeName)
     {
       return GetTypeLength(GetTypeCode(typeName));
     }

@@ -1,5 +1,4 @@
 using System.Linq;
-using Configurator.ImportExport;
 using System.Collections.Generic;
 using System.Text;
 
