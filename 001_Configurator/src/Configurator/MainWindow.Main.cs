@@ -27,7 +27,7 @@ namespace Configurator
 		public MainWindow()
 		{
 			InitializeComponent();
-			this.Initialized += InitializeCompleted;
+			this.Loaded += InitializeCompleted;
 			_baseTitle = "Конфигуратор ФБ32 [" + new FileInfo(Assembly.GetExecutingAssembly().Location).LastWriteTime.ToString() + "]";
 			Title = _baseTitle;
 			SetBinding(SchemeTitleProperty, new Binding("CurrentCtrl.Title") {

@@ -25,7 +25,7 @@ namespace System
             List<string> res = new List<string>();
             while (startoffset + dataLen <= array.Length && i < arraySize)
             {
-                res.Add(array.GetStringValue(dataType, ref startoffset));
+                res.Add(TypeTools.GetStringValue(array, dataType, ref startoffset));
                 i++;
             }
             return String.Join(" ", res);

@@ -4,9 +4,9 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using Configurator.ImportExport;
 using Configurator.Model.M12;
 using Renlenor.Controls.SchemeEditor;
-using Renlenor.IOProtocol;
 using Newtonsoft.Json;
 
 namespace Configurator.FbCompiler
@@ -24,20 +24,11 @@ namespace Configurator.FbCompiler
 
         public Boolean CheckCompiled(byte[] bytes, out String err)
         {
-            var len_lenght = 2;
-            var ctlv_lenght = 2;
-            var nv_lenght = 2;
+            var m12 = Importer.LoadM12SchemeBin(bytes, out err);
+            if (m12 == null || m12.CfgBin == null)
+                return false;
 
-            var scheme_len = (int)((bytes[0] << 8) + bytes[1]) + len_lenght;
-            var ctlv_len = (int)((bytes[scheme_len] << 8) + bytes[scheme_len + 1]) + ctlv_lenght;
-            var nvlook_len = (int)((bytes[scheme_len + ctlv_len] << 8) + bytes[scheme_len + ctlv_len + 1]) + nv_lenght;
-
-            var scheme_fb = bytes.Take(scheme_len).ToArray();
-            var ctlv_fb = bytes.Skip(scheme_len).Take(ctlv_len).ToArray();
-            var nv_fb = bytes.Skip(scheme_len + ctlv_len).Take(nvlook_len).ToArray();
-
-            _cfb32.CheckCompiled(scheme_fb, out err);
-            return true;
+            return _cfb32.CheckCompiled(m12.CfgBin, out err);
         }
 
         public byte[] CompileScheme(out String sLog, out String sErrors, out IEnumerable<LegMapRecord> MemoryMap)
@@ -50,7 +41,7 @@ namespace Configurator.FbCompiler
             var crc32 = 4;
             var useName = 16;
             var lastCommit = 16;
-            var versionFile = (Byte)2;
+            var versionFile = (Byte)3; //число секций
 
             var OffsetFileHeaderData = length + reserved + legacyID + lastCommit * versionFile + crc32 + useName;
 
@@ -76,7 +67,14 @@ namespace Configurator.FbCompiler
                 SectionType = ESectionType.NetworkVariables
             };
 
-            var calc_length = (UInt32)(OffsetFileHeaderData + SchemeConfig.SectionLength + Nvlook.SectionLength + align);
+            var VisualScheme = new SectionHeaderDescriptionVer0
+            {
+                Position = Nvlook.Position + Nvlook.SectionLength,
+                SectionLength = scheme.Length,
+                SectionType = ESectionType.VisualScheme
+            };
+
+            var calc_length = (UInt32)(OffsetFileHeaderData + SchemeConfig.SectionLength + Nvlook.SectionLength + VisualScheme.SectionLength + align);
 
             bytes.AddRange(calc_length.GetBytesLE()); //длина
             bytes.AddRange(fill32.GetBytesLE()); //резерв 4 байта
@@ -86,9 +84,11 @@ namespace Configurator.FbCompiler
 
             bytes.AddRange(SchemeConfig.GetBytes());
             bytes.AddRange(Nvlook.GetBytes());
+            bytes.AddRange(VisualScheme.GetBytes());
 
             bytes.AddRange(binary); //скомпилированная схема
             bytes.AddRange(nvlook); //именные сетевые переменные + CRC
+            bytes.AddRange(scheme); //схема (gzip JSON) + CRC
 
             bytes.AddRange(bytes.ToArray().CalcCRC16(bytes.Count).GetBytesLE());
 

@@ -4,8 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
 using System.Text;
-using Configurator.Commands;
-using Configurator.LocalResources;
 using Configurator.Model.FB32;
 using Configurator.Model.M12;
 using Configurator.MainControls.Controls;
@@ -13,7 +11,6 @@ using MinoVel.Entities;
 using Configurator.NewModel;
 using Newtonsoft.Json;
 using Renlenor.Controls.SchemeEditor;
-using Configurator.NewModel.FbNet.Expression;
 using System.Windows;
 using Configurator.ImportExport.ConfigReverse;
 using Configurator.FbCompiler;
@@ -166,11 +163,11 @@ namespace Configurator.ImportExport
       errors = null;
       var ret = new M12SchemeModel();
 
-      int pos = 8;
+      int pos = 28; // [u32 длина][u32 версия = 0][u32 дата][16 байт пользователь][u8 число секций]
       int i;
 
       var numberSections = bytes[pos];
-      int psection = 9;
+      int psection = pos + 1;
 
       var hdrs = new List<SectionHeaderDescriptionVer0>();
 
@@ -195,7 +192,7 @@ namespace Configurator.ImportExport
               ret.NetVars.Add(NetworkVariableVer0.FromBytes(section, id++, out offset));
             break;
           case ESectionType.VisualScheme:
-            ret.VisualModel = LoadSchemeJson(M12Compiler.Decompress(section.ToArray()), out errors);
+            ret.VisualModel = LoadSchemeJson(M12Compiler.Decompress(section.Take(section.Length - 2).ToArray()), out errors); // без CRC
             break;
         }
       }
@@ -221,7 +218,12 @@ namespace Configurator.ImportExport
         FB sourceFromXml = null;
         List<FBTemplateVM> foundedFbTemplatesByTypeAndIsRunTime = App.FbTemplates.Where(v => v.FbType == currentFb.CodeFb && v.IsRuntime == currentFb.IsRunTime).ToList();
 
-        var first = foundedFbTemplatesByTypeAndIsRunTime.First();
+        var first = foundedFbTemplatesByTypeAndIsRunTime.FirstOrDefault();
+        if (first == null)
+        {
+          error = "Не найден шаблон ФБ с кодом " + currentFb.CodeFb + (currentFb.IsRunTime ? " (исполняемый)" : " (ввода-вывода)");
+          return null;
+        }
 
         List<BodyLegs> currentFbInputList = currentFb.Input;
         List<BodyLegs> currentFbOutputList = currentFb.Output;
@@ -229,31 +231,47 @@ namespace Configurator.ImportExport
         foreach (FBTemplateVM tmpl in foundedFbTemplatesByTypeAndIsRunTime)
         {
 
+          var agree = true;
           sourceFromXml = new FB(tmpl.GetDTO());
           var templateInputs = sourceFromXml.Inputs.ToList();
           var templateOutput = sourceFromXml.Outputs.ToList();
 
           for (int iter = 0; iter < currentFbInputList.Count(); iter++)
           {
+            if (iter >= templateInputs.Count)
+            {
+              agree = false;
+              break;
+            }
             if (currentFbInputList[iter].Order != tmpl.Inputs.FirstOrDefault(v => v.Id == templateInputs[iter].TemplateInputId).Order)
             {
               if (currentFbInputList[iter].DataType != templateInputs[iter].DataType)
               {
+                agree = false;
                 break;
               }
             }
           }
-          for (int iter = 0; iter < currentFbOutputList.Count(); iter++)
+          for (int iter = 0; agree && iter < currentFbOutputList.Count(); iter++)
           {
+            if (iter >= templateOutput.Count)
+            {
+              agree = false;
+              break;
+            }
             if (currentFbOutputList[iter].Order != tmpl.Outputs.FirstOrDefault(v => v.Id == templateOutput[iter].TemplateOutputId).Order)
             {
               if (currentFbOutputList[iter].DataType != templateOutput[iter].DataType)
               {
+                agree = false;
                 break;
               }
             }
           }
-          break;
+          if (agree)
+            break;
+          // ни один шаблон не подошёл по ногам — берём первый
+          sourceFromXml = new FB(first.GetDTO());
         }
         result.Add(sourceFromXml);
         UniqueFbName(sourceFromXml, result);
@@ -285,7 +303,7 @@ namespace Configurator.ImportExport
         for (int iter = 0; iter < currentFbInputList.Count(); iter++)
         {
           Configurator.NewModel.Input element = newFbFromXml.Inputs.ElementAt(iter);
-          if (currentFbInputList[iter].RegType == RegTypes.Direct)
+          if (currentFbInputList[iter].RegType == Enums.RegType.Const)
           {
             element.DefaultValue = currentFbInputList[iter].Value.ToString();
             element.DataType = currentFbInputList[iter].DataType;

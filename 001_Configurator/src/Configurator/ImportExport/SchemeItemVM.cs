@@ -15,7 +15,6 @@ namespace Configurator.ImportExport
 	using Renlenor.Arm.Display.Helpers;
 	using Renlenor.Arm.Display.Interfaces;
 	using Renlenor.Controls.SchemeEditor;
-	using Renlenor.Controls.SchemeEditor.Resources;
 
 	/// <summary>
 	/// The scheme item vm.
@@ -440,7 +439,7 @@ namespace Configurator.ImportExport
 
 					if (Visual != null)
 					{
-						var element = Visual;
+						FrameworkElement element = Visual;
 						if (!(element is IPrimitive))
 							element = element.ParentOfType<IPrimitive>().Element;
 						if (element != null)

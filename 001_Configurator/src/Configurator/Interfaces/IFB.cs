@@ -1,5 +1,3 @@
-using Renlenor.Logs;
-using Configurator.Licensing;
 using System.ComponentModel;
 using System;
 using Newtonsoft.Json;
@@ -7,12 +5,9 @@ using System.Windows.Media;
 using System.Collections.Generic;
 using System.Windows.Markup;
 using System.Xml.Serialization;
-using Renlenor.Metadata;
-using MinoVel.Core;
 using MinoVel.Entities;
 using System.Data.Entity;
 using Renlenor.Interfaces.Client;
-using Configurator.Helpers;
 using Configurator.Model.DataStorage;
 
 namespace Configurator.Interfaces

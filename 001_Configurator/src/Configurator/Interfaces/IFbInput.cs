@@ -1,5 +1,4 @@
 using Configurator.Model;
-using Renlenor.Metadata;
 using System.Xml.Serialization;
 using MinoVel.Entities;
 using Configurator.Model.DataStorage;

@@ -1,5 +1,4 @@
 using Configurator.Model;
-using Renlenor.Metadata;
 using System.Xml.Serialization;
 using Configurator.Model.DataStorage;
 using MinoVel.Entities;

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using System.Xml.Serialization;
 using Configurator.Enums;
 using Configurator.ImportExport;
-using Configurator.ImportExport.IECProject;
 using Configurator.Interfaces;
 using Configurator.Model;
 using Configurator.NewModel;
@@ -12,10 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using Renlenor.Arm.Display.Interfaces;
-using Renlenor.Utils;
 using System.Windows;
-using MinoVel.Core;
-using Renlenor.Metadata;
 using System.Data.Entity;
 
 namespace Configurator.Interfaces

@@ -67,7 +67,7 @@ namespace Configurator.MainControls
             }
             if (bytes.Length >= 4)
             {
-                size2 = (bytes[0] << 24) + (bytes[1] << 16) + (bytes[2] << 8) + bytes[3];
+                size2 = bytes[0] + (bytes[1] << 8) + (bytes[2] << 16) + (bytes[3] << 24);
             }
 
             ConfigSizeInConfig = size1 + " (" + size2 + ")";
@@ -339,7 +339,7 @@ namespace Configurator.MainControls
             _shouldWork = true;
             MakePauseButton();
 
-            protocol = new MIVOTOR();
+            protocol = new HardWorks.MIVOTOR();
             desc = new Description(EAction.WRITE, new MIVOTORProperty(888, 2));
             var ri = new RouteItem(addr, null, 0);
             routeList = new List<RouteItem>{ ri };
@@ -401,7 +401,7 @@ namespace Configurator.MainControls
         private int _currentPacketNo;
         private int _bytesWritten;
         private DateTime _startWriting;
-        private MIVOTOR protocol;
+        private HardWorks.MIVOTOR protocol;
         private COMConnection channel;
         private Description desc;
         private List<RouteItem> routeList;

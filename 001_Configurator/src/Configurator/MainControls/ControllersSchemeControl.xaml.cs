@@ -48,11 +48,11 @@ namespace Configurator.MainControls {
 
         private byte[] bytes;
         private ComTransport comTransport = ComTransport.Instance;
-        private Dictionary<ISchemeVM, SchemeEditor> _loadedSchemes = new Dictionary<ISchemeVM, SchemeEditor>();
+        private Dictionary<ISchemeVM, Renlenor.Controls.SchemeEditor.SchemeEditor> _loadedSchemes = new Dictionary<ISchemeVM, Renlenor.Controls.SchemeEditor.SchemeEditor>();
 
         public ControllersSchemeControl() {
-            InitializeComponent();
             Initialized += InitializeCompleted;
+            InitializeComponent();
 
             DataContext = this;
         }
@@ -61,7 +61,7 @@ namespace Configurator.MainControls {
             App.Schemes.CollectionItemPropertyChanged += (controllervm, property) => {
                 if (property.PropertyName == "NeedReload") {
                     var ctrl = (ISchemeVM)property.CollectionItem;
-                    if (CurrentCtrl == ctrl) LoadController();
+                    if (CurrentCtrl == ctrl) Dispatcher.BeginInvoke(new Action(() => { if (CurrentCtrl == ctrl && CurrentCtrl.NeedReload) ShowController(); }));
                 }
             };
         }
@@ -71,7 +71,7 @@ namespace Configurator.MainControls {
         private void LoadController() {
             CurrentCtrl.NeedReload = false;
             CurrentCtrl.Load();
-            CurrentCtrl.SchemeEditorControl = new SchemeEditor(CurrentCtrl);
+            CurrentCtrl.SchemeEditorControl = new Renlenor.Controls.SchemeEditor.SchemeEditor(CurrentCtrl);
             CurrentCtrl.SchemeEditorControl.InvalidateVisual();
         }
 

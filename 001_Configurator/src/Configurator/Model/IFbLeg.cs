@@ -1,12 +1,10 @@
 using Configurator.Enums;
 using Configurator.Interfaces;
-using Renlenor.Metadata;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using Configurator.Model.DataStorage;
 using Renlenor.Arm.Display.Interfaces;
-using MinoVel.Core;
 using System.Data.Entity;
 using MinoVel.Entities;
 

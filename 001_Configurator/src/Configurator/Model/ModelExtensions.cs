@@ -1,5 +1,4 @@
 using Renlenor.Arm.Converters;
-using Renlenor.Controls.MIVOTORDocEditor;
 using Renlenor.Controls.SchemeEditor;
 using Renlenor.Interfaces.ChangeTracker;
 using System;

@@ -71,5 +71,49 @@ namespace Configurator.NewModel
 		}
 
 		#endregion
+
+		#region UNUSED
+
+		[JsonIgnore]
+		ushort IFbLeg.MaxArraySize
+		{
+			get { return ArraySize; }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		short IFbLeg.Order
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		IFB IFbLeg.FbItem
+		{
+			get { throw new NotSupportedException(); }
+		}
+
+		IFbLeg IFbLeg.Duplicate()
+		{
+			throw new NotSupportedException();
+		}
+
+		void IFbLeg.AddAcceptableDataType(DataType dt)
+		{
+			throw new NotSupportedException();
+		}
+
+		void IFbLeg.RemoveAcceptableDataType(DataType dt, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		IFbLeg IFbLeg.CopyTo(IFB destfb, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 }

@@ -76,5 +76,32 @@ namespace Configurator.NewModel
 
 		[JsonIgnore]
 		public byte Flags { get; set; }
+
+		#region UNUSED
+
+		[JsonIgnore]
+		string IFbLeg.PreferedAddress
+		{
+			get { return null; }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		IFB IFbLeg.FbItem
+		{
+			get { throw new NotSupportedException(); }
+		}
+
+		IFbLeg IFbLeg.Duplicate()
+		{
+			throw new NotSupportedException();
+		}
+
+		IFbLeg IFbLeg.CopyTo(IFB destfb, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 }

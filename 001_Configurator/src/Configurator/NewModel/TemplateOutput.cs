@@ -75,5 +75,27 @@ namespace Configurator.NewModel
 
 		[JsonIgnore]
 		public byte Flags { get; set; }
+
+		public string HumanName { get; set; }
+
+		#region UNUSED
+
+		[JsonIgnore]
+		IFB IFbLeg.FbItem
+		{
+			get { throw new NotSupportedException(); }
+		}
+
+		IFbLeg IFbLeg.Duplicate()
+		{
+			throw new NotSupportedException();
+		}
+
+		IFbLeg IFbLeg.CopyTo(IFB destfb, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 }

@@ -49,5 +49,70 @@ namespace Configurator.NewModel
 		[JsonIgnore]
 		public byte Flags { get; set; }
 		#endregion
+
+		#region UNUSED
+
+		[JsonIgnore]
+		ushort IFbLeg.ArraySize
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		DataType IFbLeg.DataType
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		ushort IFbLeg.MaxArraySize
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		string IFbLeg.Name
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		short IFbLeg.Order
+		{
+			get { throw new NotSupportedException(); }
+			set { throw new NotSupportedException(); }
+		}
+
+		[JsonIgnore]
+		IFB IFbLeg.FbItem
+		{
+			get { throw new NotSupportedException(); }
+		}
+
+		IFbLeg IFbLeg.Duplicate()
+		{
+			throw new NotSupportedException();
+		}
+
+		void IFbLeg.AddAcceptableDataType(DataType dt)
+		{
+			throw new NotSupportedException();
+		}
+
+		void IFbLeg.RemoveAcceptableDataType(DataType dt, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		IFbLeg IFbLeg.CopyTo(IFB destfb, DataModel dm)
+		{
+			throw new NotSupportedException();
+		}
+
+		#endregion
 	}
 }

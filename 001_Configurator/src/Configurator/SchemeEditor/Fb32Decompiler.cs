@@ -108,25 +108,8 @@ namespace Configurator.SchemeEditor
                                         }
                                     case 4:
                                         {
-                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
-                                            if (valueConst != 0)
-                                            {
-                                                int exponentFloat = (binary[i] << 1) + (binary[i + 1] >> 7);
-                                                int mantissaHigh = 128 | binary[i + 1];
-
-                                                if ((binary[i + 2] == 0) && (binary[i + 3] == 0))
-                                                {
-                                                    valueConst = Math.Pow(-1, (int)valueConst >> 31) * Math.Pow(2, exponentFloat - 127 - 7) * mantissaHigh;
-                                                }
-                                                else
-                                                {
-                                                    double fltMant = Convert.ToDouble("1," + Convert.ToString(mantissaHigh, 2) + Convert.ToString(binary[i + 2], 2));
-                                                    int fltMant2 = Convert.ToInt32((fltMant.ToString()).Substring(2, fltMant.ToString().Length - 2), 2);
-
-                                                    valueConst = Math.Pow(-1, (int)valueConst >> 31) * Math.Pow(2, exponentFloat - 130 - fltMant.ToString().Length) * fltMant2;
-                                                }
-                                            }
-
+                                            // IEEE-754 single из 4 байт big-endian
+                                            valueConst = BitConverter.ToSingle(BitConverter.GetBytes((binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3]), 0);
                                             i = i + 4;
                                             break;
                                         }

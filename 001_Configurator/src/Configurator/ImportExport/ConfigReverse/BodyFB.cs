@@ -15,7 +15,7 @@ namespace Configurator.ImportExport.ConfigReverse
             this.legs = legs;
         }
         private List<BodyLegs> legs;
-        public List<BodyLegs> Input { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Input || v.RegType == Enums.RegType.Default).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
+        public List<BodyLegs> Input { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Input || v.RegType == Enums.RegType.Const).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
         public List<BodyLegs> Output { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Output).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
         public List<BodyLegs> Variable { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Variable).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
         public int CodeFb { get { return codeFB; } }

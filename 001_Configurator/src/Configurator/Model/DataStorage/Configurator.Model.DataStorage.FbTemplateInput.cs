@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data.Objects.DataClasses;
 using System.Runtime.Serialization;
-using Renlenor.Arm.Display.DataStorage.Enums;
 using System.Xml.Serialization;
 using Configurator.Interfaces;
 using System.ComponentModel;
@@ -11,9 +10,6 @@ using System.Data;
 using System.Data.Objects;
 using Renlenor.Arm.Display.Interfaces;
 using Configurator.Enums;
-using Configurator.Model.DataStorage.Common;
-using Renlenor.Arm.Display.DataStorage;
-using Arm.DataStorage;
 
 namespace Configurator.Model.DataStorage
 {

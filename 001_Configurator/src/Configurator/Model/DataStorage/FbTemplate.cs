@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Configurator.Interfaces;
 using System.Runtime.Serialization;
-using Common;
 using Renlenor.Controls.FB.Helpers;
 using System.Xml.Serialization;
-using Configurator.Model.UoInitializeAdapters;
-using Configurator.Model.PlScriptGenerate.Dictionary;
-using GraphCore;
 using System.Windows;
 using System.Windows.Media;
 using System.ComponentModel;
 using System.Data.Objects.DataClasses;
-using Configurator.Model.Import;
 using System.Data;
 using Newtonsoft.Json;
 

@@ -5,13 +5,9 @@ using System.Linq;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using Configurator.Interfaces;
-using Configurator.Model.Editing;
-using Configurator.Model.Interaction;
-using Configurator.Resources.Language;
 using System.Collections.Generic;
 using System.Windows.Media;
 using System.ComponentModel;
-using Configurator.ViewModels;
 
 namespace Configurator.Model.DataStorage
 {

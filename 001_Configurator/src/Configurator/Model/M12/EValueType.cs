@@ -1,5 +1,3 @@
-using Renlenor.Metadata;
-
 namespace Configurator.Model.M12
 {
   public enum EValueType

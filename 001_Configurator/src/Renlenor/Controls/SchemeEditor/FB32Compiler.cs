@@ -8,7 +8,6 @@ using Configurator.Enums;
 using Configurator.FbCompiler;
 using Configurator.ImportExport;
 using Configurator.Model;
-using Configurator.FbLibrary;
 
 namespace Renlenor.Controls.SchemeEditor
 {
@@ -272,7 +271,7 @@ namespace Renlenor.Controls.SchemeEditor
                 Log("Массив [{0}]...", leg.ArraySize);
 
                 res.Push(leg.ArraySize, ref idx, _useBigEndian);
-                if (leg.RegisterType == RegType.Constant)
+                if (leg.RegisterType == RegType.Const)
                 {
                     Log("CONST");
                     switch (leg.DataType)
@@ -335,7 +334,7 @@ namespace Renlenor.Controls.SchemeEditor
             {
                 Log("Единичный элемент");
 
-                if (leg.RegisterType == RegType.Constant)
+                if (leg.RegisterType == RegType.Const)
                 {
                     Log("CONST");
                     switch (leg.DataType)
@@ -426,7 +425,7 @@ namespace Renlenor.Controls.SchemeEditor
             var forBin = from v in vars
                          where leglist.Contains(v.Item2)
                          let pr = v
-                         let sortKey = (uint)(((pr.Item2.RegisterType == RegType.Input || pr.Item2.RegisterType == RegType.Constant ? 0 : pr.Item2.RegisterType == RegType.Variable ? 1 : pr.Item2.RegisterType == RegType.Output ? 2 : 3) << 24) | (ushort)pr.Item2.Order)
+                         let sortKey = (uint)(((pr.Item2.RegisterType == RegType.Input || pr.Item2.RegisterType == RegType.Const ? 0 : pr.Item2.RegisterType == RegType.Variable ? 1 : pr.Item2.RegisterType == RegType.Output ? 2 : 3) << 24) | (ushort)pr.Item2.Order)
                          orderby sortKey
                          select v;
 
@@ -571,8 +570,8 @@ namespace Renlenor.Controls.SchemeEditor
             err = string.Empty;
 
             int MMOSize, MMOStartIndex = 4;
-            MMOSize = bytes[2] * 256 + bytes[3];
-            int KISize = bytes[MMOStartIndex + MMOSize] * 256 + bytes[MMOStartIndex + MMOSize + 1];
+            MMOSize = Word(bytes, 2);
+            int KISize = Word(bytes, MMOStartIndex + MMOSize);
             int KIStartIndex = 7 + MMOSize;
 
             var compiledStruct = @"Структура скомпилированной схемы";
@@ -631,7 +630,7 @@ namespace Renlenor.Controls.SchemeEditor
                 compiledStruct += Environment.NewLine;
                 schemeStruct += Environment.NewLine;
 
-                int numFb = bytes[IndexOffset] * 256 + bytes[IndexOffset + 1];
+                int numFb = Word(bytes, IndexOffset);
                 compiledStruct += "№" + numFb + " " + GetFbName(numFb, isRuntime) + Environment.NewLine;
                 schemeStruct += "№" + fbs[fbIndex].FbType + " " + GetFbName(fbs[fbIndex].FbType, isRuntime) + Environment.NewLine;
                 var shouldBe = fbs[fbIndex].FbType;
@@ -812,6 +811,14 @@ namespace Renlenor.Controls.SchemeEditor
             }
             else
                 StillLeg = true;
+        }
+
+        /// <summary>
+        /// Слово бинарника в порядке байт, в котором он компилируется
+        /// </summary>
+        private int Word(byte[] bytes, int index)
+        {
+            return _useBigEndian ? bytes[index] * 256 + bytes[index + 1] : bytes[index] + bytes[index + 1] * 256;
         }
 
         private void RecalcBytes(byte[] bytes, int IndexOffset, out int oneByte, out int twoBytes, out int fourBytes)

@@ -34,7 +34,7 @@ namespace Renlenor.Controls.SchemeEditor
 		public bool IsNameChanged // для сохранения в угеке 
 		{
 			get { return _originalName != Name; }
-			set { if (value) _originalName = Name; }
+			set { if (!value) _originalName = Name; }
 		}
 		public Guid Id { get; private set; }
 

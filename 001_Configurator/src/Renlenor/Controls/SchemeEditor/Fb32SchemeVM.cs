@@ -123,7 +123,7 @@ namespace Renlenor.Controls.SchemeEditor
 
         #endregion
 
-        public MIVOTOR SelectedProtocol { get; set; }
+        public Configurator.HardWorks.MIVOTOR SelectedProtocol { get; set; }
         public IConnection SelectedChannel { get; set; }
         private string _comName;
         public string ComName
@@ -134,6 +134,7 @@ namespace Renlenor.Controls.SchemeEditor
                 if (_comName != value)
                 {
                     _comName = value;
+                    Schema.ComName = value;
                     Fire(nameof(ComName));
                 }
             }
@@ -148,6 +149,7 @@ namespace Renlenor.Controls.SchemeEditor
                 if (_baudRate != value)
                 {
                     _baudRate = value;
+                    Schema.BaudRate = value;
                     Fire(nameof(BaudRate));
                 }
             }
@@ -162,6 +164,7 @@ namespace Renlenor.Controls.SchemeEditor
                 if (_address != value)
                 {
                     _address = value;
+                    Schema.Address = value;
                     Fire(nameof(Address));
                 }
             }
@@ -176,6 +179,7 @@ namespace Renlenor.Controls.SchemeEditor
                 if (_timeout != value)
                 {
                     _timeout = value;
+                    Schema.Timeout = value;
                     Fire(nameof(Timeout));
                 }
             }
@@ -693,6 +697,7 @@ namespace Renlenor.Controls.SchemeEditor
                 if (_controllerType != value)
                 {
                     _controllerType = value;
+                    Schema.ControllerType = value;
                     Fire(nameof(ControllerType));
                 }
 

@@ -26,7 +26,7 @@ namespace Renlenor.Controls.SchemeEditor
 
         #region Constructors
         
-        public LineVM(PointVM srcPoint, PointVM destPoint, bool doAttach, Point[] pathPoints) //конструктор для связей их файла
+        public LineVM(PointVM srcPoint, PointVM destPoint, bool doAttach = false, Point[] pathPoints = null) //конструктор для связей их файла
         {
             dest = destPoint;
             src = srcPoint;

@@ -24,5 +24,13 @@ namespace Renlenor.Arm.Display.Helpers
                         yield return enumer;
             }
         }
+
+        public static T ParentOfType<T>(this DependencyObject o)
+        {
+            for (var p = VisualTreeHelper.GetParent(o); p != null; p = VisualTreeHelper.GetParent(p))
+                if (p is T)
+                    return (T)(object)p;
+            return default(T);
+        }
     }
 }

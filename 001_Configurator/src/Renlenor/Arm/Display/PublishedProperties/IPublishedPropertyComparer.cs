@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Renlenor.Interfaces.Silverlight.Client.Design;
 
 namespace Renlenor.Arm.Display.PublishedProperties

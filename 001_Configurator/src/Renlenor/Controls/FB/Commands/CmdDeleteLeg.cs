@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Windows.Controls;
 using Configurator;
+using Configurator.Model;
 using Configurator.Properties;
 using Renlenor.Controls.SchemeEditor;
 

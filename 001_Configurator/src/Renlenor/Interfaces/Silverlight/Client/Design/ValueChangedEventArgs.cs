@@ -1,0 +1,8 @@
+using System;
+
+namespace Renlenor.Interfaces.Silverlight.Client.Design
+{
+  public class ValueChangedEventArgs : EventArgs
+  {
+  }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Configurator.Enums;
+using Configurator.FbCompiler;
+using Configurator.Model;
+using Configurator.NewModel;
+using Renlenor.Controls.SchemeEditor;
+using Xunit;
+
+namespace Configurator.Tests
+{
+  /// <summary>
+  /// Правила, на которых стоят компиляция, загрузка и импорт
+  /// </summary>
+  public class ModelRulesTests
+  {
+    [Fact]
+    public void VariantConvertsStringsOfEitherCulture()
+    {
+      var old = Thread.CurrentThread.CurrentCulture;
+      Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
+      try
+      {
+        Assert.Equal(new[] { 1.5, 1.5, 0 }, new[] { new Variant("1,5").AsDouble, new Variant("1.5").AsDouble, new Variant(null).AsDouble });
+        Assert.Equal(new[] { -3, 0 }, new[] { new Variant("-3").AsInt, (int)new Variant("-3").AsUInt });
+        Assert.Equal(new[] { true, false, true }, new[] { new Variant("True").AsBool, new Variant("0").AsBool, new Variant("2").AsBool });
+        Assert.Equal((ushort)12, new Variant("12").AsType(TypeCode.UInt16));
+        Assert.Equal(new ushort[] { 1, 2, 3, 0 }, new Variant("1 2;3").ToArray<ushort>(4));
+        Assert.Equal(new[] { 0.5f, -2f }, new Variant("0,5; -2").ToArray<float>(2));
+        Assert.Equal(new DateTime(1970, 1, 1, 0, 1, 0), new Variant("60").AsType(TypeCode.DateTime));
+      }
+      finally { Thread.CurrentThread.CurrentCulture = old; }
+    }
+
+    [Fact]
+    public void VariantComparesByValueAndConvertsNullStrings()
+    {
+      Variant fromNull = (string)null;
+      Assert.NotNull(fromNull);
+      Assert.Null((string)fromNull);
+      Assert.Null((string)(Variant)null);
+      Assert.True(new Variant("5") == (Variant)5.0);
+      Assert.True(new Variant("5") != new Variant("6"));
+      Assert.False(new Variant(null) == null);
+    }
+
+    [Theory]
+    [InlineData(RegType.Const, DataType.FLOAT, 1, 4, 4, 0x80)]
+    [InlineData(RegType.Output, DataType.UINT_16, 3, 6, 4, 0x46)]
+    [InlineData(RegType.Const, DataType.BIT, 5, 5, 7, 0x04)]
+    [InlineData(RegType.Variable, DataType.TIME, 1, 4, 2, 0xA3)]
+    [InlineData(RegType.Input, DataType.UINT_08, 0, 1, 2, 0x21)]
+    public void FbValueTypeSizesAndTypeByte(RegType reg, DataType dt, int len, int dataSize, int packetSize, int typeByte)
+    {
+      var vt = new FBValueType { RegisterType = reg, DataType = dt, ArrayLen = (ushort)len };
+      Assert.Equal(new[] { dataSize, packetSize, typeByte }, new[] { vt.DataSize, vt.PacketDataSize, (byte)vt });
+    }
+
+    [Theory]
+    [InlineData("FB1¦Out", "FB1", "Out")]
+    [InlineData("FB1", "FB1", null)]
+    public void LinkFromLegacyForm(string legacy, string fb, string leg)
+    {
+      var link = new Link(legacy);
+      Assert.Equal(new[] { fb, leg }, new[] { link.SourceFbName, link.SourceLegName });
+    }
+
+    [Fact]
+    public void MemoryManagerAllocatesInPagesAndFindsOverlaps()
+    {
+      var mm = new MemoryManager();
+      var map = new List<LegMapRecord>();
+      typeof(MemoryManager).GetMethod("SetMapper", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(mm, new object[] { map });
+      mm.AddPage("MIVOTORRam", "rd", 0, 512);
+      var heap = mm.AddPage("RamHeap", "rh", 512, 1024);
+
+      Assert.Equal(512, heap.AddRegion(null, 4, "a").Start);
+      Assert.Equal(516, heap.AddRegion(null, 2, "b").Start);
+      Assert.Equal(522, mm.AddRegion("rh", 10, 2, "c").Start);
+      Assert.Equal(100, mm.AddRegion(null, 100, 2, "d").Start);
+      Assert.Same(heap, mm.GetRegion("c").Page);
+      Assert.Equal(new[] { "a", "b", "c", "d" }, map.Select(m => m.Leg));
+      Assert.True(mm.Validate());
+
+      mm.AddRegion("rh", 1, 2, "e");
+      var errors = new List<string>();
+      Assert.False(mm.Validate((s, o1, o2) => errors.Add(string.Format(s, o1, o2))));
+      Assert.Contains("Пересечение переменных в памяти a c e.", errors);
+      Assert.Throws<IndexOutOfRangeException>(() => mm.AddRegion(null, 5000, 2, "f"));
+    }
+  }
+}
