@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Configurator.Tests
+{
+  // The device for a test: a socat pty pair with the controller stand-in (stubs/controller/controller.py) on DIR/dev;
+  // the program opens PortName (DIR/host) as its COM port. Dispose stops both.
+  public class Device : IDisposable
+  {
+    private readonly string dir;
+    private readonly Process socat;
+    private readonly Process controller;
+
+    public string PortName { get; }
+
+    public Device(string table = null, int address = 3, bool unregistered = false, string mac1 = null, string mac2 = null)
+    {
+      dir = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
+      Directory.CreateDirectory(dir);
+      PortName = Path.Combine(dir, "host");
+      var dev = Path.Combine(dir, "dev");
+      socat = Start("socat", $"pty,raw,echo=0,link={PortName} pty,raw,echo=0,link={dev}");
+      for (var i = 0; i < 100 && !(File.Exists(PortName) && File.Exists(dev)); i++)
+        Thread.Sleep(50);
+      if (!File.Exists(PortName) || !File.Exists(dev))
+        throw new InvalidOperationException("socat made no pty pair in " + dir);
+
+      var script = Path.Combine(RepositoryRoot(), "stubs", "controller", "controller.py");
+      var args = $"\"{script}\" --port \"{dev}\" --address {address}";
+      if (table != null)
+        args += $" --table \"{table}\"";
+      if (unregistered)
+        args += $" --unregistered --mac1 {mac1} --mac2 {mac2}";
+      controller = Start("python3", args, true);
+      var ready = Task.Run(() => controller.StandardOutput.ReadLine());
+      if (!ready.Wait(10000) || ready.Result != "ready")
+      {
+        Dispose();
+        throw new InvalidOperationException("the controller stand-in did not start: " + ready.Result);
+      }
+    }
+
+    private static Process Start(string file, string args, bool readOutput = false)
+    {
+      return Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = readOutput });
+    }
+
+    private static string RepositoryRoot()
+    {
+      var d = new DirectoryInfo(Path.GetDirectoryName(typeof(Device).Assembly.Location));
+      while (d != null && !File.Exists(Path.Combine(d.FullName, "Configurator.sln")))
+        d = d.Parent;
+      return d?.FullName ?? throw new InvalidOperationException("no Configurator.sln above the test assembly");
+    }
+
+    private static void Stop(Process p)
+    {
+      try
+      {
+        if (p != null && !p.HasExited)
+        {
+          p.Kill();
+          p.WaitForExit(5000);
+        }
+      }
+      catch (InvalidOperationException) { }
+    }
+
+    public void Dispose()
+    {
+      Stop(controller);
+      Stop(socat);
+      try { Directory.Delete(dir, true); } catch (IOException) { }
+    }
+  }
+}
