@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -18,6 +21,7 @@ namespace Configurator.Tests
 
     public Device(string table = null, int address = 3, bool unregistered = false, string mac1 = null, string mac2 = null)
     {
+      var script = Path.Combine(RepositoryRoot(), "stubs", "controller", "controller.py");
       dir = Path.Combine(Path.GetTempPath(), "device-" + Guid.NewGuid().ToString("N"));
       Directory.CreateDirectory(dir);
       PortName = Path.Combine(dir, "host");
@@ -26,9 +30,11 @@ namespace Configurator.Tests
       for (var i = 0; i < 100 && !(File.Exists(PortName) && File.Exists(dev)); i++)
         Thread.Sleep(50);
       if (!File.Exists(PortName) || !File.Exists(dev))
+      {
+        Dispose();
         throw new InvalidOperationException("socat made no pty pair in " + dir);
+      }
 
-      var script = Path.Combine(RepositoryRoot(), "stubs", "controller", "controller.py");
       var args = $"\"{script}\" --port \"{dev}\" --address {address}";
       if (table != null)
         args += $" --table \"{table}\"";
@@ -39,7 +45,7 @@ namespace Configurator.Tests
       if (!ready.Wait(10000) || ready.Result != "ready")
       {
         Dispose();
-        throw new InvalidOperationException("the controller stand-in did not start: " + ready.Result);
+        throw new InvalidOperationException("the controller stand-in did not start");
       }
     }
 
@@ -67,6 +73,45 @@ namespace Configurator.Tests
         }
       }
       catch (InvalidOperationException) { }
+    }
+
+    // Mono's SerialPort never raises DataReceived (nothing in its System.dll calls OnDataReceived). While the result
+    // is not disposed, this raises it for the SerialPort that portOwner is or holds in a field (e.g. a COMConnection)
+    // whenever new bytes wait in the port, as .NET does.
+    public static IDisposable PumpDataReceived(object portOwner)
+    {
+      var field = portOwner is SerialPort ? null : portOwner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+        .First(f => f.FieldType == typeof(SerialPort));
+      var raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(SerialDataReceivedEventArgs) }, null);
+      var args = (SerialDataReceivedEventArgs)Activator.CreateInstance(typeof(SerialDataReceivedEventArgs), BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { SerialData.Chars }, null);
+      var pump = new Pump();
+      new Thread(() =>
+      {
+        var seen = 0;
+        while (!pump.Stopped)
+        {
+          try
+          {
+            var port = (SerialPort)(field == null ? portOwner : field.GetValue(portOwner));
+            var waiting = port != null && port.IsOpen ? port.BytesToRead : 0;
+            if (waiting > 0 && waiting != seen)
+            {
+              raise.Invoke(port, new object[] { args });
+              waiting = port.IsOpen ? port.BytesToRead : 0;
+            }
+            seen = waiting;
+          }
+          catch (Exception) { seen = 0; }
+          Thread.Sleep(5);
+        }
+      }) { IsBackground = true }.Start();
+      return pump;
+    }
+
+    private class Pump : IDisposable
+    {
+      public volatile bool Stopped;
+      public void Dispose() { Stopped = true; }
     }
 
     public void Dispose()
