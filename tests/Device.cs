@@ -56,7 +56,7 @@ namespace Configurator.Tests
 
     private static string RepositoryRoot()
     {
-      var d = new DirectoryInfo(Path.GetDirectoryName(typeof(Device).Assembly.Location));
+      var d = new DirectoryInfo(Path.GetDirectoryName(new Uri(typeof(Device).Assembly.CodeBase).LocalPath)); // not the shadow copy
       while (d != null && !File.Exists(Path.Combine(d.FullName, "Configurator.sln")))
         d = d.Parent;
       return d?.FullName ?? throw new InvalidOperationException("no Configurator.sln above the test assembly");
