@@ -39,7 +39,11 @@ namespace Configurator.Tests
       if (table != null)
         args += $" --table \"{table}\"";
       if (unregistered)
-        args += $" --unregistered --mac1 {mac1} --mac2 {mac2}";
+        args += " --unregistered";
+      if (mac1 != null)
+        args += " --mac1 " + mac1;
+      if (mac2 != null)
+        args += " --mac2 " + mac2;
       controller = Start("python3", args, true);
       var ready = Task.Run(() => controller.StandardOutput.ReadLine());
       if (!ready.Wait(10000) || ready.Result != "ready")

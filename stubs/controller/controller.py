@@ -49,8 +49,7 @@ class Var:
         self.index, self.size, self.flags = int(index), int(size), int(flags)
         code = TYPES[self.type][0]
         items = [float(v) if code == 'f' else int(v, 0) for v in value.split(',')]
-        self.fmt = '<%d%s' % (self.size, code)
-        self.default = struct.pack(self.fmt, *items)
+        self.default = struct.pack('<%d%s' % (self.size, code), *items)
         self.value = self.default
 
     def descriptor(self):
@@ -72,8 +71,7 @@ class Controller:
         if args.mac2:
             self.vars[MAC2].value = bytes.fromhex(args.mac2)
         self.vars[COUNT].value = struct.pack('<H', max(self.vars) + 1)
-        self.nvcrc = crc16(b''.join(self.vars[i].descriptor() for i in sorted(self.vars)))
-        self.vars[NVCRC].value = struct.pack('<H', self.nvcrc)
+        self.vars[NVCRC].value = struct.pack('<H', crc16(b''.join(self.vars[i].descriptor() for i in sorted(self.vars))))
         self.address = args.address if args.address is not None else struct.unpack('<H', self.vars[ADDRESS].value)[0]
         self.clock = (self.clock_fields_time({i: self.vars[i].value[0] for i in CLOCK}), time.monotonic())
         self.unregistered = args.unregistered
