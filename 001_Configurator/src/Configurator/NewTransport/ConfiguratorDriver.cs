@@ -3,7 +3,6 @@ using Microsoft.Win32.SafeHandles;
 using MIVOTOR.Model;
 using MELVINO.Model;
 using MivotorMinoVel_Tcp;
-using MivotorMinoVel_Tcp.Mgcp;
 using System.IO.Ports;
 using System.Windows;
 

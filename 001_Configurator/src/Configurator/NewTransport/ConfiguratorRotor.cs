@@ -1,6 +1,5 @@
 using MinoVel.Entities;
 using MinoVel.Infrastructure.Common;
-using Mod.Model;
 using Newtonsoft.Json.Linq;
 using MIVOTOR.Model;
 using MELVINO.Model;

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MinoVel.Core;
 using MinoVel.Infrastructure.Common;
 using Newtonsoft.Json;
 using MinoVel.Entities;
 using MIVOTOR;
 using log4net;
-using MinoVel.Infrastructure.ObjectModel;
 using System.Net.Sockets;
 using MIVOTOR.Model;
 using MIVOTOR.Model.Utils;

@@ -136,7 +136,7 @@ namespace MELVINO.Model
                                 br.Value = br.Value.SetFail_();
                             else
                             {
-                                br.Value = new PropertyValue( data.ToStringArray(br.DataType.GetTypeCode(), br.ArrayLength, i), br.Id);
+                                br.Value = new PropertyValue( data.ToStringArray(TypeTools.GetTypeCode(br.DataType), br.ArrayLength, i), br.Id);
                                 if (br.NetVarIndex == 6 && br.HasValue())
                                     task.Controller.NVCRC = br.GetValue();
                             }
@@ -196,7 +196,7 @@ namespace MELVINO.Model
                                 {
                                     sentMv.Key.Value =
                                         new PropertyValue(
-                                            sentMv.Value.GetStringValue(sentMv.Key.DataType.GetTypeCode(), ref pos), sentMv.Key.Id);
+                                            sentMv.Value.GetStringValue(TypeTools.GetTypeCode(sentMv.Key.DataType), ref pos), sentMv.Key.Id);
                                     res.Add(sentMv.Key);
                                 }
                                 catch (Exception e)

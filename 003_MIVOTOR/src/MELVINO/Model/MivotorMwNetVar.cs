@@ -1,6 +1,5 @@
 using System;
 using MinoVel.Entities;
-using MinoVel.Entities.Interfaces;
 using MIVOTOR.Model;
 using MIVOTOR.Model.Utils;
 

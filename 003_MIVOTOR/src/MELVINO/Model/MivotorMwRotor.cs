@@ -1,15 +1,9 @@
-using MinoVel.Core;
 using Configurator.Model.M12;
 using MinoVel.Entities;
-using MinoVel.Entities.Enums;
-using MinoVel.Entities.Interfaces;
 using MinoVel.Infrastructure.Common;
 using MinoVel.Infrastructure.Driver.Stat;
-using MinoVel.Infrastructure.Messanging;
-using MinoVel.Infrastructure.ObjectModel;
 using MIVOTOR.Model;
 using MIVOTOR.Model.Utils;
-using MELVINO.Model.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Linq;

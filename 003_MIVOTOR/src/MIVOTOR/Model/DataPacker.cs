@@ -4,13 +4,10 @@ using System.Linq;
 
 using Beldeno.Tools;
 using log4net;
-using MinoVel.Core;
 using MinoVel.Entities;
 using MinoVel.Infrastructure.Common;
 using MinoVel.Infrastructure.Driver;
 using MinoVel.Infrastructure.Driver.Stat;
-using MinoVel.Infrastructure.Driver.Utils;
-using MinoVel.Infrastructure.Worker;
 using MIVOTOR.Model.Utils;
 
 

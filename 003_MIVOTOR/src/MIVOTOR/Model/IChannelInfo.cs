@@ -2,7 +2,6 @@ namespace MIVOTOR.Model
 {
     using MinoVel.Infrastructure.Common;
     using MinoVel.Entities;
-    using MinoVel.Infrastructure.Driver.Channel;
     using MinoVel.Infrastructure.Driver.Stat;
     using Newtonsoft.Json;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-using MinoVel.Core;
 using MinoVel.Entities;
 using MinoVel.Infrastructure.Common;
 using log4net;

@@ -4,13 +4,9 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using MinoVel.Entities;
-using MinoVel.Entities.Interfaces;
-using MinoVel.Infrastructure;
 using MinoVel.Infrastructure.Bus.Common;
-using MinoVel.Infrastructure.Bus.Tree;
 using MinoVel.Infrastructure.Common;
 using MinoVel.Infrastructure.Driver.Stat;
-using MinoVel.Infrastructure.ObjectModel;
 using MIVOTOR.Model.Utils;
 
 namespace MIVOTOR.Model {

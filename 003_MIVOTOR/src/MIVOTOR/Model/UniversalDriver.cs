@@ -4,18 +4,11 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using MinoVel.Entities;
-using MinoVel.Entities.Interfaces;
 using MinoVel.Infrastructure.Bus.Common;
-using MinoVel.Infrastructure.Bus.Tree;
 using MinoVel.Infrastructure.Common;
 using MinoVel.Infrastructure.Driver;
-using MinoVel.Infrastructure.ObjectModel;
 using Newtonsoft.Json;
-using MIVOTOR.Model.Driver.Commands;
-using MIVOTOR.Model.Structure;
-using MIVOTOR.Model.Structure.Network;
 using MIVOTOR.Model.Utils;
-using MIVOTOR.Model.Utils.NetworkVarsHelper;
 using MinoVel.Infrastructure.Driver.Stat;
 
 namespace MIVOTOR.Model

@@ -117,7 +117,7 @@ namespace MIVOTOR.Model.Utils
          for (var rw = 1; rw <= rowCount; rw++)
             for (var col = 1; col <= columnCount; col++)
             {
-               table[rw-1,col-1] = xlRange.Cells[rw, col].Text;
+               table[rw-1,col-1] = ((dynamic)xlRange.Cells[rw, col]).Text;
             }
          return table;
       }

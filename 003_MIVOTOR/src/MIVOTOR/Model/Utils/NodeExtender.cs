@@ -3,8 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using MinoVel.Entities;
-using MinoVel.Entities.Interfaces;
-using MinoVel.Infrastructure.ObjectModel;
 
 namespace MIVOTOR.Model.Utils
 {

@@ -6,7 +6,6 @@ namespace Microsoft.Office.Interop.Excel
 	using System.Runtime.CompilerServices;
 	using System.Runtime.InteropServices;
 
-	[TypeIdentifier]
 	[Guid("00020846-0000-0000-C000-000000000046")]
 	[ComImport]
 	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]

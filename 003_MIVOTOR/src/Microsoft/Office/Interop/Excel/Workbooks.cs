@@ -9,8 +9,8 @@ namespace Microsoft.Office.Interop.Excel
 	using System.Runtime.InteropServices;
 
 	[Guid("000208DB-0000-0000-C000-000000000046")]
-	[TypeIdentifier]
 	[ComImport]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[DefaultMember("_Default")]
 	public interface Workbooks : IEnumerable
 	{
@@ -18,5 +18,10 @@ namespace Microsoft.Office.Interop.Excel
 		[DispId(1923)]
 		[return: MarshalAs(UnmanagedType.Interface)]
 		Workbook Open([In][MarshalAs(UnmanagedType.BStr)] string Filename, [In][Optional][MarshalAs(UnmanagedType.Struct)] object UpdateLinks, [In][Optional][MarshalAs(UnmanagedType.Struct)] object ReadOnly, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Format, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Password, [In][Optional][MarshalAs(UnmanagedType.Struct)] object WriteResPassword, [In][Optional][MarshalAs(UnmanagedType.Struct)] object IgnoreReadOnlyRecommended, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Origin, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Delimiter, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Editable, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Notify, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Converter, [In][Optional][MarshalAs(UnmanagedType.Struct)] object AddToMru, [In][Optional][MarshalAs(UnmanagedType.Struct)] object Local, [In][Optional][MarshalAs(UnmanagedType.Struct)] object CorruptLoad);
+
+		[DispId(181)]
+		[LCIDConversion(1)]
+		[return: MarshalAs(UnmanagedType.Interface)]
+		Workbook Add([In][Optional][MarshalAs(UnmanagedType.Struct)] object Template);
 	}
 }

@@ -5,9 +5,9 @@ namespace Microsoft.Office.Interop.Excel
 	using System.Runtime.CompilerServices;
 	using System.Runtime.InteropServices;
 
-	[TypeIdentifier]
 	[Guid("000208DA-0000-0000-C000-000000000046")]
 	[ComImport]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	public interface _Workbook
 	{
 		[DispId(277)]
