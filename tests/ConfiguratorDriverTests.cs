@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Configurator.NewTransport;
+using MELVINO.Model;
+using MinoVel.Entities;
+using MinoVel.Infrastructure.Common;
+using MinoVel.Suppliers.Core.Channel;
+using MIVOTOR.Model;
+using Xunit;
+
+namespace Configurator.Tests
+{
+  // The configurator's driver (ConfiguratorChannel -> ConfiguratorDriver -> ConfiguratorRotor) with the tasks
+  // ConfiguratorRotor.DoReadNetVars queues; that method itself names MessageBox, which Mono cannot compile.
+  public class ConfiguratorDriverTests
+  {
+    // The settings node of ControllerTypesDialog.GetSettingsHierarchy.
+    private static NodeHierarchy Settings(string port)
+    {
+      return new NodeHierarchy(new Node
+      {
+        DisplayName = "Настройки",
+        Id = Guid.NewGuid(),
+        Properties = new[]
+        {
+          new NodeProperty { DisplayName = "COM Name", Id = Guid.NewGuid(), Value = port },
+          new NodeProperty { DisplayName = "Baud Rate", Id = Guid.NewGuid(), Value = "115200" },
+          new NodeProperty { DisplayName = "PersistentConnection", Id = Guid.NewGuid(), Value = false.ToString() }
+        }
+      });
+    }
+
+    private static void Enqueue(CallbackTask task)
+    {
+      var queries = (Queue<CallbackTask>)typeof(ConfiguratorRotor).GetField("_queries", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(ConfiguratorRotor.Instance);
+      queries.Enqueue(task);
+    }
+
+    private static M12Controller<ComSettings> Controller(ushort address, int timeoutMs)
+    {
+      return new M12Controller<ComSettings>(null, address: address, hops: 64, timeout: TimeSpan.FromMilliseconds(timeoutMs), retries: 3, sources: null, move: null, units: new Route[] { });
+    }
+
+    // DoReadNetVars' task 1: ReadNvValues of index 73 (the number of variables).
+    private static CallbackTask ReadCount(M12Controller<ComSettings> ctrl, Action<CallbackTask> callback)
+    {
+      return new CallbackTask
+      {
+        Controller = ctrl,
+        Id = Guid.NewGuid(),
+        Instruction = EMivotorMwInstruction.ReadNvValues,
+        NeedAnswer = true,
+        Retries = 3,
+        TaskData = new ChangedVarsInfo<ComSettings>
+        {
+          NetVars = new[] { new MivotorMwNetVar<ComSettings> { ArrayLength = 1, Controller = ctrl, DataType = "UInt16", NetVarIndex = 73 } }
+        },
+        TaskType = EMivotorMwTaskType.ReadValues,
+        Timeout = ctrl.Timeout,
+        Callback = callback
+      };
+    }
+
+    [Fact]
+    public void ReadsTheNetVarDescriptors() // J27
+    {
+      using (var device = new Device())
+      using (var channel = new ConfiguratorChannel())
+      {
+        channel.Initialize(Settings(device.PortName));
+        var ctrl = Controller(3, 1000);
+        ushort count = 0;
+        List<byte[]> descriptors = null;
+        var done = new ManualResetEventSlim();
+        Enqueue(ReadCount(ctrl, ct =>
+        {
+          ushort.TryParse(((ChangedVarsInfo<ComSettings>)ct.TaskData).NetVars.First().GetValue(), out count);
+          Enqueue(new CallbackTask // DoReadNetVars' task 2: one ReadNvInfo per index
+          {
+            Controller = ctrl,
+            Id = Guid.NewGuid(),
+            Instruction = EMivotorMwInstruction.ReadNvInfo,
+            NeedAnswer = true,
+            Retries = 3,
+            TaskData = new NetVarInfo { NetVarCount = count, NetVarIndexes = Enumerable.Range(0, count).Select(i => (ushort)i).ToArray() },
+            TaskType = EMivotorMwTaskType.NetVarInfo,
+            Timeout = ctrl.Timeout,
+            Callback = ct2 => { descriptors = ((NetVarInfo)ct2.TaskData).NetVarInfos; done.Set(); }
+          });
+        }));
+        Assert.True(done.Wait(30000));
+        Assert.Equal(74, count);
+        Assert.Equal(Enumerable.Range(0, 74), descriptors.Select(d => (int)BitConverter.ToUInt16(d, 0)));
+        Assert.Equal(17, descriptors.Count(d => d.Length > 2)); // the table's variables; the other indexes are holes
+      }
+    }
+
+    [Fact]
+    public void RetriesAndCountsTimeoutsWhenNothingAnswers()
+    {
+      using (var device = new Device()) // at address 3: silent for address 7
+      using (var driver = new ConfiguratorDriver())
+      {
+        driver.Initialize(Settings(device.PortName));
+        CallbackTask finished = null;
+        var done = new ManualResetEventSlim();
+        var watch = Stopwatch.StartNew();
+        Enqueue(ReadCount(Controller(7, 300), ct => { finished = ct; done.Set(); }));
+        Assert.True(done.Wait(10000));
+        Assert.True(watch.ElapsedMilliseconds >= 900, watch.ElapsedMilliseconds + " ms");
+        Assert.False(finished.Succeeded());
+        Assert.Null(((ChangedVarsInfo<ComSettings>)finished.TaskData).NetVars.First().Value);
+        Assert.Equal("3", driver.GetStatInfos().Single(s => s.ParamID == "Driver.Timeouts").Value);
+      }
+    }
+  }
+}
