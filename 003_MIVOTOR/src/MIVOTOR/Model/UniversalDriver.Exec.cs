@@ -84,6 +84,11 @@ namespace MIVOTOR.Model
 
             IReadOnlyCollection<PropertyValue> stats;
             var values = DataPacker.Unpack(task, packets, out stats).Select(nv => nv.Value).ToList();
+            if (frames.Any())
+            {
+                if (task.Succeeded()) RotorInternal.IncOKs(task);
+                else RotorInternal.IncFails(task);
+            }
             if (task.NeedAnswer && frames.Any() && task.Controller != null)
             {
                 task.Controller.LastAccessTime = DateTime.Now;
