@@ -200,9 +200,10 @@ namespace Configurator.MainControls {
             arg1 = comTransport.Protocol.Unwrap(e.Message, e.SendMessage, comTransport.Command, comTransport.RouteList, comTransport.ReadConfigStream, out outputData);
             if(arg1 == EStatus.READ_SUCCESFUL || arg1 == EStatus.WRITE_SUCCESFUL) {
                 if(outputData != null) comTransport.ComConnect.AddPacketForSend(outputData);
-                if(!comTransport.ComConnect.isSendFinished)
+                if(!comTransport.ComConnect.isSendFinished) {
                     comTransport.ComConnect.Send();
-                else {
+                    return;
+                } else {
                     if(arg1 == EStatus.READ_SUCCESFUL) {
                         Action a = () => {
                             byte[] arr = new byte[comTransport.ReadConfigStream.Length];

@@ -195,7 +195,7 @@ namespace Configurator.NewModel
                 if (result == EStatus.READ_SUCCESFUL)
                 {
                     var data = new List<byte>();
-                    for (var i = 11; i < e.Message.Length - 2; i++)
+                    for (var i = 11; i < e.Message.Length - 3; i++)
                     {
                         data.Add(e.Message[i]);
                     }
