@@ -155,7 +155,7 @@ namespace Configurator.ImportExport
 			try
 			{
 				var fs = fi.OpenWrite();
-				var dto = schema.NeedReload ? schema.Schema : schema.GetDTO();
+				var dto = schema.NeedReload && !schema.IsLoaded ? schema.Schema : schema.GetDTO();
 				var bytes = Encoding.Default.GetBytes(
 					JsonConvert.SerializeObject(dto));
 				fs.Write(bytes, 0, bytes.Length);

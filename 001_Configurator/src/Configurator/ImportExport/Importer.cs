@@ -243,7 +243,7 @@ namespace Configurator.ImportExport
               agree = false;
               break;
             }
-            if (currentFbInputList[iter].Order != tmpl.Inputs.FirstOrDefault(v => v.Id == templateInputs[iter].TemplateInputId).Order)
+            if (currentFbInputList[iter].Order != tmpl.AllInputs.FirstOrDefault(v => v.Id == templateInputs[iter].TemplateInputId).Order)
             {
               if (currentFbInputList[iter].DataType != templateInputs[iter].DataType)
               {
@@ -259,7 +259,7 @@ namespace Configurator.ImportExport
               agree = false;
               break;
             }
-            if (currentFbOutputList[iter].Order != tmpl.Outputs.FirstOrDefault(v => v.Id == templateOutput[iter].TemplateOutputId).Order)
+            if (currentFbOutputList[iter].Order != tmpl.AllOutputs.FirstOrDefault(v => v.Id == templateOutput[iter].TemplateOutputId).Order)
             {
               if (currentFbOutputList[iter].DataType != templateOutput[iter].DataType)
               {

@@ -191,6 +191,7 @@ namespace Renlenor.Controls.SchemeEditor
 
         public void Load()
         {
+            if (IsLoaded) Schema = GetDTO(); // перезагрузка открытой схемы - из её текущего состояния
             this.Unload();
             if (Schema == null) return;
             var err = string.Empty;
