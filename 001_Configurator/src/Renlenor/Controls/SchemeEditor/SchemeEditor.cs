@@ -368,13 +368,17 @@ namespace Renlenor.Controls.SchemeEditor
             fb.TopLeft = new Point((_scroll.HorizontalOffset + 20) / _scale.ScaleX, (_scroll.VerticalOffset + 20) / _scale.ScaleY);
             fb.Order = 0;
             Model.AddNewFB(fb);
+            ((Fb32SchemeVM)Model).IsChanged = true;
             GoTo(fb);
         }
 
         private void RemoveFb(SchemeItemVM fb)
         {
             if (MessageBox.Show("Удалить ФБ '" + fb.Name + "' со схемы?", "Внимание!", MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            {
                 Model.RemoveFb(fb.Visual);
+                ((Fb32SchemeVM)Model).IsChanged = true;
+            }
         }
 
         private void DuplicateFb(SchemeItemVM fb)
