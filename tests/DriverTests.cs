@@ -58,13 +58,18 @@ namespace Configurator.Tests
 
     public Node AddController(ushort address, params NodeProperty[] netVars)
     {
-      return AddController(new Node
+      return AddController(Controller(address), netVars);
+    }
+
+    public static Node Controller(ushort address, params NodeProperty[] more)
+    {
+      return new Node
       {
         Id = Guid.NewGuid(),
         DisplayName = "Мега12",
         Tags = new Tag[] { "ChannelAddresser" },
-        Properties = new[] { Prop("Address", "Адрес", address.ToString()), Prop("Timeout", "Таймаут", "500") }
-      }, netVars);
+        Properties = new[] { Prop("Address", "Адрес", address.ToString()), Prop("Timeout", "Таймаут", "500") }.Concat(more).ToArray()
+      };
     }
 
     public void Clear()
@@ -103,7 +108,7 @@ namespace Configurator.Tests
   public class DriverTests
   {
     [Fact]
-    public void PollsTheSubscribedValues() // J55, J56, J57
+    public void PollsTheSubscribedValues() // J55, J56, J57; with a WaitPeriod, values never read are polled at once
     {
       using (var host = new Host(new Device()))
       {
@@ -112,7 +117,8 @@ namespace Configurator.Tests
         var cnt = Host.NetVar(1, "Int32");
         var temp = Host.NetVar(2, "Single");
         var setp = Host.NetVar(3, "UInt16", 4);
-        var ctrl = host.AddController(3, lvl, cnt, temp, setp);
+        var ctrl = host.AddController(Host.Controller(3, Host.Prop("WaitPeriod", "Период опроса", "2000")), lvl, cnt, temp, setp);
+
         Assert.Contains(ctrl.Properties, p => p.HasTag("AllowReadNetVars"));
         Assert.Equal("120", host.WaitValue(lvl.Id));
         Assert.Equal("100000", host.WaitValue(cnt.Id));

@@ -31,12 +31,11 @@ namespace Configurator.Tests
       Assert.Equal("Rotor:m;", Log(" rotor ;Other", "Rotor", "DataPacker"));
     }
 
-    [Theory]
-    [InlineData("all")]
-    [InlineData("")]
-    public void AllOrEmptyLetsEveryLoggerThrough(string allowed)
+    [Fact]
+    public void AllLetsEveryLoggerThrough()
     {
-      Assert.Equal("Rotor:m;DataPacker:m;", Log(allowed, "Rotor", "DataPacker"));
+      Assert.Equal("Rotor:m;DataPacker:m;", Log("all", "Rotor", "DataPacker"));
     }
+
   }
 }

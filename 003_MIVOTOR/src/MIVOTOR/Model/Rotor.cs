@@ -235,7 +235,7 @@ namespace MIVOTOR.Model {
         }
         //проверяем не вышел ли таймаут (для тех датчиков которые опрашиваем с периодом)
         if (task.WaitPeriod.TotalMilliseconds > 0) {
-          if (task.Value.CreationTime + task.WaitPeriod > DateTime.UtcNow) {
+          if (task.Value != null && task.Value.CreationTime + task.WaitPeriod > DateTime.UtcNow) {
             _logger.DebugFormat("Для очередного опроса не пришло время");
             return null;
           }

@@ -54,7 +54,7 @@ namespace MIVOTOR.Model
                 finally
                 {
                     _workingWatch.Stop();
-                    if (task != null) finished = task;
+                    finished = task; // выполненная задача уходит в ротор ровно один раз, даже если GetCurrentTask бросил
                     try { Channel.Release(); } catch { }
                 }
             }
