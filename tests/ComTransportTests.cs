@@ -12,8 +12,9 @@ namespace Configurator.Tests
   // J15, J16, J41-J43: the 0x7E register protocol (MIVOTOR, COMConnection, ComTransport) against the device stand-in.
   public class ComTransportTests
   {
-    // A configuration file as "Добавить CRC" leaves it: 68 bytes, then their CRC16 low byte first.
-    private static readonly byte[] Config = WithCrc(Enumerable.Range(0, 68).Select(i => (byte)(i * 7)).ToArray());
+    // A configuration file as "Добавить CRC" leaves it: 66 bytes, then their CRC16 low byte first (68 bytes, so the
+    // last 892 window carries 4 bytes, the size of an M12 length answer).
+    private static readonly byte[] Config = WithCrc(Enumerable.Range(0, 66).Select(i => (byte)(i * 7)).ToArray());
 
     private static byte[] WithCrc(byte[] data)
     {
@@ -102,7 +103,8 @@ namespace Configurator.Tests
         UsePort(device);
         var t = ComTransport.Instance;
         var answers = Exchange(t, h => t.Send(EAction.READ, 888, null, h, true));
-        // window 0, length; window 0 again, a 64-byte window and the last partial one (6 bytes)
+        // window 0, length; window 0 again, a 64-byte window and the last partial one (4 bytes)
+
         Assert.Equal(new[] { EStatus.WRITE_SUCCESFUL, EStatus.READ_SUCCESFUL, EStatus.WRITE_SUCCESFUL, EStatus.READ_SUCCESFUL, EStatus.READ_SUCCESFUL }, answers.Select(a => a.Item1).ToArray());
         Assert.Equal(Config, t.ReadConfigStream.ToArray());
       }

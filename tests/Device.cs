@@ -81,7 +81,7 @@ namespace Configurator.Tests
 
     // Mono's SerialPort never raises DataReceived (nothing in its System.dll calls OnDataReceived). While the result
     // is not disposed, this raises it for the SerialPort that portOwner is or holds in a field (e.g. a COMConnection)
-    // whenever new bytes wait in the port, as .NET does.
+    // whenever bytes wait in the port (also when a whole answer arrived while the handler ran).
     public static IDisposable PumpDataReceived(object portOwner)
     {
       var field = portOwner is SerialPort ? null : portOwner.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
@@ -91,21 +91,15 @@ namespace Configurator.Tests
       var pump = new Pump();
       new Thread(() =>
       {
-        var seen = 0;
         while (!pump.Stopped)
         {
           try
           {
             var port = (SerialPort)(field == null ? portOwner : field.GetValue(portOwner));
-            var waiting = port != null && port.IsOpen ? port.BytesToRead : 0;
-            if (waiting > 0 && waiting != seen)
-            {
+            if (port != null && port.IsOpen && port.BytesToRead > 0)
               raise.Invoke(port, new object[] { args });
-              waiting = port.IsOpen ? port.BytesToRead : 0;
-            }
-            seen = waiting;
           }
-          catch (Exception) { seen = 0; }
+          catch (Exception) { }
           Thread.Sleep(5);
         }
       }) { IsBackground = true }.Start();

@@ -118,7 +118,6 @@ namespace Configurator.Tests
         var temp = Host.NetVar(2, "Single");
         var setp = Host.NetVar(3, "UInt16", 4);
         var ctrl = host.AddController(Host.Controller(3, Host.Prop("WaitPeriod", "Период опроса", "2000")), lvl, cnt, temp, setp);
-
         Assert.Contains(ctrl.Properties, p => p.HasTag("AllowReadNetVars"));
         Assert.Equal("120", host.WaitValue(lvl.Id));
         Assert.Equal("100000", host.WaitValue(cnt.Id));

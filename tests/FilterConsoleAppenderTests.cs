@@ -36,6 +36,5 @@ namespace Configurator.Tests
     {
       Assert.Equal("Rotor:m;DataPacker:m;", Log("all", "Rotor", "DataPacker"));
     }
-
   }
 }

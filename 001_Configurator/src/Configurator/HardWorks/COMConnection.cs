@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
+using System.Linq;
 using System.Threading;
 
 namespace Configurator.HardWorks
@@ -159,6 +160,14 @@ namespace Configurator.HardWorks
         {
             if (sendMessage.Count > 0)
                 sendMessage.Dequeue();
+        }
+
+        /// <summary>
+        /// Пакет, на который пришёл ответ (и который уже снят с очереди), - снова в начало очереди
+        /// </summary>
+        public void ReturnMessageToSend(byte[] message)
+        {
+            sendMessage = new Queue<List<byte>>(new[] { message.ToList() }.Concat(sendMessage));
         }
     }
 }

@@ -59,22 +59,25 @@ namespace Configurator.HardWorks
         public void Send(List<byte[]> packets, byte[] data, ConnectionEventHandler handler)
         {
             Command = data;
+            var timeout = int.Parse(Settings.Default.WriteTimeout);
             var par = new Dictionary<string, string>();
             par.Add("Name", Settings.Default.ComPort);
             par.Add("BaudRate", Settings.Default.BaudRate);
             ReadConfigStream = new MemoryStream();
             ComConnect = new COMConnection(3, par);
-            ComConnect.InitializeForSend(packets, int.Parse(Settings.Default.WriteTimeout));
+            ComConnect.InitializeForSend(packets, timeout);
             ComConnect.connectionEvent += handler;
             ComConnect.IsCompletePacket = Protocol.IsCompletePacket;
             ComConnect.Send();
         }
 
         /// <summary>
-        /// Завершение обмена: отписка обработчика, закрытие порта
+        /// Завершение обмена: отписка обработчика, закрытие порта (нет соединения - ошибка до него - нечего завершать)
         /// </summary>
         public void Finalize(ConnectionEventHandler handler)
         {
+            if (ComConnect == null)
+                return;
             ComConnect.connectionEvent -= handler;
             ComConnect.Finalize();
         }

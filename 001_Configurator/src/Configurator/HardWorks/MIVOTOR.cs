@@ -198,8 +198,8 @@ namespace Configurator.HardWorks
                         return EStatus.ERROR_CONFIG;
                 }
 
-                //длина в 4х байтовом значении
-                if (regAddr == LENGTH_CONFIG_REGISTER && pack.Data.Length == 4)
+                //длина в 4х байтовом значении (длина - только пока ничего не прочитано: последний кусок данных бывает тех же размеров)
+                if (regAddr == LENGTH_CONFIG_REGISTER && pack.Data.Length == 4 && readConfigStream.Length == 0)
                 {
                     uint bytesLength = BitConverter.ToUInt16(new[] { pack.Data[numberOfBytesAddress + 1], pack.Data[numberOfBytesAddress] }, 0);
                     morePackets = wrap(routeList, bytesLength);
@@ -207,7 +207,7 @@ namespace Configurator.HardWorks
                 }
 
                 //длина в 6и байтовом значении
-                if (regAddr == LENGTH_CONFIG_REGISTER && pack.Data.Length == 6)
+                if (regAddr == LENGTH_CONFIG_REGISTER && pack.Data.Length == 6 && readConfigStream.Length == 0)
                 {
                     uint bytesLength = BitConverter.ToUInt32(new[] { pack.Data[numberOfBytesAddress + 3], pack.Data[numberOfBytesAddress + 2], pack.Data[numberOfBytesAddress + 1], pack.Data[numberOfBytesAddress] }, 0);
                     morePackets = wrap(routeList, bytesLength);

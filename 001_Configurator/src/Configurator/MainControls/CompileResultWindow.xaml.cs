@@ -459,15 +459,19 @@ namespace Configurator.MainControls
                                                             "Нет - пропустить проблемный пакет" + Environment.NewLine + "Отмена - прервать запись конфигурации",
                                                             "Ошибка", MessageBoxButton.YesNoCancel, MessageBoxImage.Error, MessageBoxResult.None);
 
+                    var answered = e.ResponseTime != DateTime.MinValue; // ответ пришёл - пакет уже снят с очереди; таймаут - ещё в её начале
                     switch (resultOfDecision)
                     {
                         case MessageBoxResult.Yes:
                             _canWork.WaitOne();
+                            if (answered)
+                                channel.ReturnMessageToSend(e.SendMessage);
                             channel.Send();
                             return;
                         case MessageBoxResult.No:
                             _canWork.WaitOne();
-                            channel.SkipCurrentMessageToSend();
+                            if (!answered)
+                                channel.SkipCurrentMessageToSend();
                             _bytesWritten += e.SendMessage.Length - 13;
                             if (_currentPacketNo < _totalPackets)
                             {
@@ -633,7 +637,7 @@ namespace Configurator.MainControls
             {
                 return;
             }
-            int searchingPos = hexTB.SelectionStart + hexTB.SelectionLength;
+            int searchingPos = hexTB.Text.Substring(0, hexTB.SelectionStart + hexTB.SelectionLength).Replace(Environment.NewLine, "").Length;
             string wt = hexTB.Text.Replace(Environment.NewLine, "");
             int wl = wt.Length;
             bool ok = false;

@@ -103,6 +103,7 @@ namespace Configurator.MainControls.Dialogs
                         {
                             ControllerVM newController = new ControllerVM(ctrlType, "Новый контроллер");
                             App.Controllers.Add(newController);
+                            App.SaveControllers();
                             CurrentController = newController;
                         }
                         splash.IsBusy = false;
