@@ -305,7 +305,9 @@ namespace Configurator.ImportExport
           Configurator.NewModel.Input element = newFbFromXml.Inputs.ElementAt(iter);
           if (currentFbInputList[iter].RegType == Enums.RegType.Const)
           {
-            element.DefaultValue = currentFbInputList[iter].Value.ToString();
+            element.DefaultValue = currentFbInputList[iter].IsArray ? currentFbInputList[iter].Values
+              : currentFbInputList[iter].DataType == Enums.DataType.TIME ? ((uint)currentFbInputList[iter].Value).FromUnixTime().ToString()
+              : currentFbInputList[iter].Value.ToString();
             element.DataType = currentFbInputList[iter].DataType;
             if (currentFbInputList[iter].IsArray)
             {
@@ -394,7 +396,7 @@ namespace Configurator.ImportExport
 
       #endregion
 
-      return new NewSchemeModel(result);
+      return new NewSchemeModel(result) { ExecuteFrequency = config[6 + (config[2] << 8) + config[3]] }; // частота - байт после размера блока исполняемых ФБ
     }
 
     private static void UniqueFbName(FB fb, List<FB> listFb)

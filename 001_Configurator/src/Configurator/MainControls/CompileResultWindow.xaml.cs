@@ -142,6 +142,11 @@ namespace Configurator.MainControls
             {
                 string error;
                 var tmp = Importer.LoadFb32SchemeBin(Config, out error);
+                if (tmp == null)
+                {
+                    MessageBox.Show(error, "Ошибка преобразования", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 var vm = new Fb32SchemeVM(tmp, App.FbTemplates);
                 vm.Name = nameScheme.Text;
 
@@ -157,6 +162,11 @@ namespace Configurator.MainControls
             {
                 string error;
                 var tmp = Importer.LoadM12SchemeBin(Config, out error);
+                if (tmp == null || tmp.VisualModel == null)
+                {
+                    MessageBox.Show(error ?? "В конфигурации нет визуальной схемы (секции VisualScheme)", "Ошибка преобразования", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
+                }
                 Fb32SchemeVM vm = new Fb32SchemeVM(tmp.VisualModel, App.FbTemplates);
                 vm.Name = nameScheme.Text;
 

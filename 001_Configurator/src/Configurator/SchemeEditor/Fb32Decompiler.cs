@@ -44,6 +44,7 @@ namespace Configurator.SchemeEditor
                         RegType regType = RegType.Const;
                         DataType dataType = DataType.BIT;
                         int errVal = 0;
+                        string arrayValues = null;
                         switch (bufType)
                         {
                             case 0:
@@ -96,13 +97,13 @@ namespace Configurator.SchemeEditor
                                         }
                                     case 3:
                                         {
-                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
+                                            valueConst = (uint)((binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3]);
                                             i = i + 4;
                                             break;
                                         }
                                     case 5:
                                         {
-                                            valueConst = (binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3];
+                                            valueConst = (uint)((binary[i] << 24) + (binary[i + 1] << 16) + (binary[i + 2] << 8) + binary[i + 3]);
                                             i = i + 4;
                                             break;
                                         }
@@ -124,6 +125,13 @@ namespace Configurator.SchemeEditor
                                 i = i + 2;
                             }
                         }
+                        else if (regType == RegType.Const)
+                        {
+                            // массив-константа: [длина][значения]
+                            errVal = (binary[i] * 256) + binary[i + 1];
+                            arrayValues = ConstArray(binary, i + 2, errVal, dataType);
+                            i = i + 2 + errVal * new FBValueType { DataType = dataType }.DataSize;
+                        }
                         else
                         {
                             errVal = (binary[i] * 256) + binary[i + 1];
@@ -133,7 +141,7 @@ namespace Configurator.SchemeEditor
 
 
                         numLegs++;
-                        listInput.Add(new BodyLegs(dataType, regType, error, numLegs, valueConst, errVal));
+                        listInput.Add(new BodyLegs(dataType, regType, error, numLegs, valueConst, errVal) { Values = arrayValues });
 
                     } while (binary[i] != 0xFF);
 
@@ -144,6 +152,21 @@ namespace Configurator.SchemeEditor
             }
 
             return allFB;
+        }
+
+        /// <summary>
+        /// Значения массива-константы (big-endian, как их пишет FB32Compiler) через пробел - так их читает Variant.ToArray (время - секундами с 1970 года)
+        /// </summary>
+        private static string ConstArray(byte[] binary, int i, int count, DataType dataType)
+        {
+            var size = new FBValueType { DataType = dataType }.DataSize;
+            return string.Join(" ", Enumerable.Range(0, count).Select(k =>
+            {
+                uint v = 0;
+                for (var b = 0; b < size; b++)
+                    v = (v << 8) + binary[i + k * size + b];
+                return dataType == DataType.FLOAT ? BitConverter.ToSingle(BitConverter.GetBytes(v), 0).ToString("R") : v.ToString();
+            }));
         }
 
 

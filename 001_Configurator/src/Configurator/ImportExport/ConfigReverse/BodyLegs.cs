@@ -29,5 +29,9 @@ namespace Configurator.ImportExport.ConfigReverse
         public byte Order { get { return order; } }
         public double Value { get { return value; } }
         public int Count { get { return count; } }
+        /// <summary>
+        /// Значения массива-константы через пробел (как их читает Variant.ToArray)
+        /// </summary>
+        public string Values { get; set; }
     }
 }

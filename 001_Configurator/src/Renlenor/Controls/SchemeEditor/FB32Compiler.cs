@@ -589,7 +589,7 @@ namespace Renlenor.Controls.SchemeEditor
             compiledStruct += Environment.NewLine + "Межмодульный обмен:";
             schemeStruct += Environment.NewLine + "Межмодульный обмен:";
 
-            var fbs = model.FBs.Where(fb => !fb.IsRuntime)
+            var fbs = model.FBs.Where(fb => !fb.IsRuntime && fb.FbType > 0)
                 .OrderBy(fb => fb.Order).ToArray();
             var fbIndex = ExtractFbs(bytes, ref err, ref compiledStruct, ref schemeStruct, ref IndexOffset,
                                         false, fbs, () => IndexOffset < MMOSize + MMOStartIndex);
@@ -736,14 +736,8 @@ namespace Renlenor.Controls.SchemeEditor
                 {
                     strResult += "---\t";
                     strResult += twoBytes + "\t";
-                    IndexOffset += 2;
-                    RecalcBytes(bytes, IndexOffset, out oneByte, out twoBytes, out fourBytes);
-                    strResult += twoBytes + "\t";
-                    if (twoBytes % 2 > 0)
-                        strResult += "Hi";
-                    else
-                        strResult += "---";
-                    IndexOffset += 2;
+                    IndexOffset += 2 + Word(bytes, IndexOffset) * new FBValueType { DataType = (DataType)dataType }.DataSize; // [длина][значения]
+                    strResult += "---\t---";
                 }
                 else
                 {

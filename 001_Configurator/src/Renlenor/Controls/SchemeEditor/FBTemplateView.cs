@@ -35,6 +35,7 @@ namespace Renlenor.Controls.SchemeEditor
             name.FontWeight = FontWeights.Bold;
             name.HorizontalAlignment = HorizontalAlignment.Center;
             name.SetBinding(TextBlock.ForegroundProperty, "TrackingState2Color");
+            var header = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Center, Children = { Text("Order", "{0}."), name } }; // порядок исполнения и имя
             var description = Text("Description", null);
             description.HorizontalAlignment = HorizontalAlignment.Center;
             description.SetBinding(VisibilityProperty, "DescriptionVisibility");
@@ -46,7 +47,7 @@ namespace Renlenor.Controls.SchemeEditor
             legs.Children.Add(_outputs);
 
             var variables = new Border { BorderBrush = Brushes.Gray, BorderThickness = new Thickness(0, 1, 0, 0), Child = _variables };
-            Child = new StackPanel { Children = { name, description, legs, variables } };
+            Child = new StackPanel { Children = { header, description, legs, variables } };
 
             Rebuild();
             model.PropertyChanged += (s, e) => { if (LegLists.Contains(e.PropertyName)) Rebuild(); };

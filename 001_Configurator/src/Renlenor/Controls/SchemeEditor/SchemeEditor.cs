@@ -416,7 +416,7 @@ namespace Renlenor.Controls.SchemeEditor
                 grid.Columns.Add(new DataGridTextColumn { Header = parts[1], Binding = new Binding(parts[0]) });
             }
             var total = new TextBlock { Margin = new Thickness(4) };
-            total.SetBinding(TextBlock.TextProperty, new Binding("TotalMemory") { Source = vm });
+            total.SetBinding(TextBlock.TextProperty, new MultiBinding { StringFormat = "Занято {0} байт из {1}", Bindings = { new Binding("OccupiedMemory") { Source = vm }, new Binding("TotalMemory") { Source = vm } } });
             SetDock(total, Dock.Bottom);
             _addresses.Children.Add(total);
             _addresses.Children.Add(grid);
@@ -508,15 +508,24 @@ namespace Renlenor.Controls.SchemeEditor
         private byte[] Compile(IFBCompiler compiler, out IEnumerable<LegMapRecord> memoryMap)
         {
             string log, errors, check;
-            var bytes = compiler.CompileScheme(out log, out errors, out memoryMap);
-            if (!string.IsNullOrEmpty(errors))
+            try
             {
-                MessageWindow.Show(errors, "Ошибки компиляции схемы " + Model.Name);
+                var bytes = compiler.CompileScheme(out log, out errors, out memoryMap);
+                if (!string.IsNullOrEmpty(errors))
+                {
+                    MessageWindow.Show(errors, "Ошибки компиляции схемы " + Model.Name);
+                    return null;
+                }
+                if (!compiler.CheckCompiled(bytes, out check))
+                    MessageWindow.Show(check, "Проверка скомпилированной схемы " + Model.Name);
+                return bytes;
+            }
+            catch (Exception e)
+            {
+                memoryMap = null;
+                MessageWindow.Show(e.Message, "Ошибки компиляции схемы " + Model.Name);
                 return null;
             }
-            if (!compiler.CheckCompiled(bytes, out check))
-                MessageWindow.Show(check, "Проверка скомпилированной схемы " + Model.Name);
-            return bytes;
         }
 
         private void Compile()
