@@ -92,5 +92,31 @@ namespace Configurator.Tests
       Assert.Contains("Пересечение переменных в памяти a c e.", errors);
       Assert.Throws<IndexOutOfRangeException>(() => mm.AddRegion(null, 5000, 2, "f"));
     }
+
+    [Fact]
+    public void DeletingATemplateTakesItsFbsTheirLinksAndItselfOutOfASchemeNotOpened() // J50, J51
+    {
+      var a = new TemplateFB { Id = Guid.NewGuid(), Name = "A" };
+      var b = new TemplateFB { Id = Guid.NewGuid(), Name = "B" };
+      var fromA = new Input { Name = "In", LinkOutput = new Link("A1", 1, "Out") };
+      var fromB = new Input { Name = "In", LinkOutput = new Link("B1", 2, "Out") };
+      var scheme = new NewSchemeModel(new List<FB>
+      {
+        new FB { Name = "A1", TemplateId = a.Id, Inputs = new Input[0] },
+        new FB { Name = "B1", TemplateId = b.Id, Inputs = new[] { fromA } },
+        new FB { Name = "B2", TemplateId = b.Id, Inputs = new[] { fromB } }
+      }) { Templates = new[] { a, b } };
+
+      scheme.RemoveTemplateFbs(a.Id);
+      Assert.False(scheme.UsesTemplate(a.Id));
+      Assert.Equal(new[] { "B1", "B2" }, scheme.Fbs.Select(f => f.Name));
+      Assert.Equal(new[] { b }, scheme.Templates);
+      Assert.Null(fromA.LinkOutput);
+      Assert.NotNull(fromB.LinkOutput);
+
+      scheme.RemoveTemplateFbs(null); // the library cleared
+      Assert.Empty(scheme.Fbs);
+      Assert.Empty(scheme.Templates);
+    }
   }
 }

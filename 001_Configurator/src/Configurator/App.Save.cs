@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Windows;
 using Configurator.ImportExport;
@@ -68,6 +69,19 @@ namespace Configurator
 		{
 			foreach (var ctrl in Controllers)
 				Exporter.DoExportItem(null, ctrl);
+		}
+
+		/// <summary>
+		/// Файл удалённого шаблона - в папку .deleted хранилища, как файлы удалённых схем и типов контроллеров
+		/// </summary>
+		public static void MoveToDeleted(FBTemplateVM template)
+		{
+			if (string.IsNullOrEmpty(template.Location) || !File.Exists(template.Location))
+				return;
+			var fi = new FileInfo(template.Location);
+			var dir = Path.Combine(fi.Directory.FullName, ".deleted");
+			Directory.CreateDirectory(dir);
+			File.Move(fi.FullName, Path.Combine(dir, DateTime.Now.ToString("yyyyMMddHHmmss") + " " + fi.Name));
 		}
 	}
 }

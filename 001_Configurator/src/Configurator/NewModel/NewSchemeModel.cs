@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.Serialization;
 using Configurator.Enums;
 
@@ -42,6 +43,25 @@ namespace Configurator.NewModel
 		public EControllerType ControllerType { get; set; }
 		[Obsolete("Не нужно хранить имя схемы в самой схеме. Будем плясать от файлов")]
 		public string Name { get; set; }
+
+		/// <summary>
+		/// Есть ли ФБ шаблона templateId (любой ФБ - при null)
+		/// </summary>
+		public bool UsesTemplate(Guid? templateId)
+		{
+			return Fbs.Any(f => templateId == null || f.TemplateId == templateId);
+		}
+
+		/// <summary>
+		/// Удаляет ФБ шаблона templateId (все ФБ - при null), связи входов с ними и сам шаблон из схемы
+		/// </summary>
+		public void RemoveTemplateFbs(Guid? templateId)
+		{
+			Fbs = Fbs.Where(f => templateId != null && f.TemplateId != templateId).ToList();
+			Templates = Templates.Where(t => templateId != null && t.Id != templateId).ToList();
+			foreach (var input in Fbs.SelectMany(f => f.Inputs).Where(i => i.LinkOutput != null && !Fbs.Any(f => f.Name == i.LinkOutput.SourceFbName)))
+				input.LinkOutput = null;
+		}
 
 		#region Serial port properties
 		[DataMember]

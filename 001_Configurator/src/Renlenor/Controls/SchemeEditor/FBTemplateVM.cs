@@ -333,7 +333,18 @@ namespace Renlenor.Controls.SchemeEditor
 			AllLegs = new ObservableCollection<ConnectionPointVM>(
 				(o.OrderBy(p=>p.Order)).Concat(v.OrderBy(p=>p.Name)).Concat(i.OrderBy(p=>p.Order)));
 			AllLegs.CollectionChanged += AllLegs_CollectionChanged;
+			foreach (var leg in AllLegs)
+			{
+				leg.ValuableDataChanged -= LegValuableDataChanged;
+				leg.ValuableDataChanged += LegValuableDataChanged;
+			}
 			Fire(() => AllLegs);
+		}
+
+		// правка ноги (и добавленной позже) - правка шаблона или ФБ: помечает его изменённым и извещает подписчиков ValuableDataChanged
+		private void LegValuableDataChanged(string legPropName)
+		{
+			Fire("_");
 		}
 
 		private void restoreOrder(IEnumerable<ConnectionPointVM> Legs, Int16 numDelLeg)

@@ -191,6 +191,7 @@ namespace Renlenor.Controls.SchemeEditor
 
         public void Load()
         {
+            var changed = IsChanged == true; // изменённая до (пере)загрузки схема остаётся изменённой
             if (IsLoaded) Schema = GetDTO(); // перезагрузка открытой схемы - из её текущего состояния
             this.Unload();
             if (Schema == null) return;
@@ -322,7 +323,7 @@ namespace Renlenor.Controls.SchemeEditor
             this.BaudRate = Schema.BaudRate;
             this.Timeout = Schema.Timeout;
             this.Address = Schema.Address;
-            this.IsChanged = false;
+            this.IsChanged = changed;
 
             var names = this._fbs.Select(v => v.Name).ToList();
             var repeatFb = new List<string>();
@@ -499,6 +500,29 @@ namespace Renlenor.Controls.SchemeEditor
                 if (src.Name == String.Empty || src.Template.Name == src.Name)
                     src.Name = src.UniqueFbName();
             }
+        }
+
+        /// <summary>
+        /// Есть ли на схеме ФБ шаблона (любой ФБ - при null): у открытой - среди её ФБ, у неоткрытой - в модели файла
+        /// </summary>
+        public bool UsesTemplate(FBTemplateVM template)
+        {
+            return IsLoaded ? _fbs.Any(f => template == null || f.Template.Id == template.Id) : Schema.UsesTemplate(template?.Id);
+        }
+
+        /// <summary>
+        /// Удаляет ФБ шаблона (все ФБ - при null) вместе с их связями; схема помечается изменённой
+        /// </summary>
+        public void RemoveTemplateFbs(FBTemplateVM template)
+        {
+            if (!UsesTemplate(template))
+                return;
+            if (IsLoaded)
+                foreach (var fb in _fbs.Where(f => template == null || f.Template.Id == template.Id).ToList())
+                    RemoveFb(fb);
+            else
+                Schema.RemoveTemplateFbs(template?.Id);
+            IsChanged = true;
         }
 
         public void RemoveFb(FBTemplateView fbt)

@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using Configurator;
 using Configurator.Properties;
+using Renlenor.Controls.SchemeEditor;
 
 namespace Renlenor.Controls.FB.Commands
 {
@@ -27,6 +29,10 @@ namespace Renlenor.Controls.FB.Commands
                 MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Cancel) != MessageBoxResult.Yes)
                 return;
 
+            foreach (var scheme in App.Schemes.Cast<Fb32SchemeVM>())
+                scheme.RemoveTemplateFbs(null);
+            foreach (var template in App.FbTemplates.ToList())
+                App.MoveToDeleted(template);
             App.FbTemplates.Clear();
         }
     }

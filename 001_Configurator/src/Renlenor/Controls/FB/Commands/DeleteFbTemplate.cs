@@ -28,7 +28,7 @@ namespace Renlenor.Controls.FB.Commands
             var templates = new List<string>();
             var fbtvm = (FBTemplateVM)parameter;
             var schemes =
-                App.Schemes.Where(c => c.FBs.Any(f => f.Template == fbtvm));
+                App.Schemes.Cast<Fb32SchemeVM>().Where(c => c.UsesTemplate(fbtvm)).ToList();
             templates.AddRange(schemes.Select(c => c.Name));
 
             if (MessageBox.Show("Вы выбрали действие \"Удалить шаблонный ФБ\"" + Environment.NewLine +
@@ -43,6 +43,9 @@ namespace Renlenor.Controls.FB.Commands
                 MessageBoxButton.YesNoCancel, MessageBoxImage.Question, MessageBoxResult.Cancel) != MessageBoxResult.Yes)
                 return;
 
+            foreach (var scheme in schemes)
+                scheme.RemoveTemplateFbs(fbtvm);
+            App.MoveToDeleted(fbtvm);
             App.FbTemplates.Remove(fbtvm);
         }
     }
