@@ -36,6 +36,7 @@ namespace Renlenor.Controls.SchemeEditor
 		List<DataType> _acceptableDataTypes = null;
 		short _order;
 		ushort _netVarOrder;
+		bool _isStored;
 		DataType _dataType;
 		bool _isMdbCorrect = true;
 		static Regex tst = new System.Text.RegularExpressions.Regex(@"(?:([^\d]+):)?([\d]+)");
@@ -110,6 +111,7 @@ namespace Renlenor.Controls.SchemeEditor
 				Name = source.Name;
 				DataType = source.DataType;
 				HumanName = (source as Output).HumanName;
+				NetVarOrder = (ushort)(source as Output).NetVarOrder;
 			}
 
 			if (source is Variable)
@@ -776,7 +778,7 @@ namespace Renlenor.Controls.SchemeEditor
 			}
 		}
 
-		public bool IsStored { get; set; }
+		public bool IsStored { get { return _isStored; } set { if (_isStored != value) { _isStored = value; Fire("IsStored"); } } }
 
 		#region PointVM members
 

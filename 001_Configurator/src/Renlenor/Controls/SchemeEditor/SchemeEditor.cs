@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
@@ -26,6 +27,7 @@ using Configurator.SchemeEditor;
 using Configurator.SchemeEditor.VMs;
 using Renlenor.Arm.Display;
 using Renlenor.Arm.Display.Interfaces;
+using Renlenor.Controls.FB.Converters;
 using Renlenor.Interfaces.Silverlight.Client.Design;
 
 namespace Renlenor.Controls.SchemeEditor
@@ -43,6 +45,7 @@ namespace Renlenor.Controls.SchemeEditor
         private readonly ComboBox _palette = new ComboBox { Width = 180, DisplayMemberPath = "Name" };
         private readonly ComboBox _history = new ComboBox { Width = 150, DisplayMemberPath = "FB.Name" };
         private readonly DockPanel _addresses = new DockPanel { Width = 450, Visibility = Visibility.Collapsed };
+        private readonly Border _settings = new Border { MaxHeight = 280, BorderBrush = Brushes.Gray, BorderThickness = new Thickness(0, 1, 0, 0) };
         private bool _attached;
         private FbPrimitive _selected;
         private FbPrimitive _moving;
@@ -90,9 +93,12 @@ namespace Renlenor.Controls.SchemeEditor
             SetDock(design, Dock.Top);
             SetDock(debug, Dock.Top);
             SetDock(_addresses, Dock.Right);
+            SetDock(_settings, Dock.Bottom);
+            _settings.SetBinding(VisibilityProperty, new Binding("Debugging") { Source = Model }); // при отладке не редактируется
             Children.Add(design);
             Children.Add(debug);
             Children.Add(_addresses);
+            Children.Add(_settings);
 
             _lines.Display = _surface;
             _blocks.Display = _surface;
@@ -141,7 +147,7 @@ namespace Renlenor.Controls.SchemeEditor
         {
             if (e.Action == NotifyCollectionChangedAction.Reset)
             {
-                _selected = null;
+                Select(null);
                 _blocks.Children.Clear();
                 foreach (var fb in Model.FBs)
                     _blocks.Children.Add(new FbPrimitive(fb));
@@ -151,7 +157,7 @@ namespace Renlenor.Controls.SchemeEditor
                 foreach (var p in _blocks.Children.OfType<FbPrimitive>().Where(p => e.OldItems.Contains(p.Fb)).ToList())
                 {
                     if (_selected == p)
-                        _selected = null;
+                        Select(null);
                     _blocks.Children.Remove(p);
                 }
             if (e.NewItems != null)
@@ -299,6 +305,8 @@ namespace Renlenor.Controls.SchemeEditor
         {
             if (_selected != null)
                 _selected.IsSelected = false;
+            if (_selected != block)
+                _settings.Child = block == null ? null : FbSettings(block.Fb);
             _selected = block;
             if (block == null)
                 return;
@@ -420,6 +428,84 @@ namespace Renlenor.Controls.SchemeEditor
             SetDock(total, Dock.Bottom);
             _addresses.Children.Add(total);
             _addresses.Children.Add(grid);
+        }
+
+        /// <summary>
+        /// Настройки выбранного ФБ: имя, примечание, число видимых входов и выходов; ноги - константа, тип данных (из допустимых),
+        /// адреса, сетевое имя и порядок, хранение, флаги. Правки идут через свойства ФБ и ног (ValuableDataChanged - схема изменена)
+        /// </summary>
+        private static FrameworkElement FbSettings(SchemeItemVM fb)
+        {
+            var fields = new WrapPanel { Margin = new Thickness(2) };
+            foreach (var field in new[] { "Name:Имя:150", "UserNote:Примечание:250", "InputsCount:Входов:40", "OutputsCount:Выходов:40" })
+            {
+                var parts = field.Split(':');
+                fields.Children.Add(new TextBlock { Text = parts[1], VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(6, 0, 2, 0) });
+                var box = new TextBox { Width = double.Parse(parts[2]) };
+                box.SetBinding(TextBox.TextProperty, parts[0]);
+                fields.Children.Add(box);
+            }
+
+            var legs = new DataGrid { AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false };
+            legs.SetBinding(ItemsControl.ItemsSourceProperty, "AllLegs");
+            legs.Columns.Add(new DataGridTextColumn { Header = "Нога", Binding = new Binding("Name"), IsReadOnly = true });
+            legs.Columns.Add(new DataGridTextColumn { Header = "Константа", Binding = new Binding("DefaultValue2Str") });
+            legs.Columns.Add(new DataGridTemplateColumn { Header = "Тип данных", CellTemplate = new DataTemplate { VisualTree = DataTypeCell() } });
+            foreach (var column in new[] { "PreferredAddress:Адрес", "PreferredAddressModbus:Адрес Modbus", "HumanName:Сетевое имя", "NetVarOrder:Порядок сетевой" })
+            {
+                var parts = column.Split(':');
+                legs.Columns.Add(new DataGridTextColumn { Header = parts[1], Binding = new Binding(parts[0]) });
+            }
+            legs.Columns.Add(new DataGridCheckBoxColumn { Header = "Хранить", Binding = new Binding("IsStored") });
+            legs.Columns.Add(new DataGridTemplateColumn { Header = "Флаги", CellTemplate = new DataTemplate { VisualTree = FlagsCell() } });
+
+            var panel = new DockPanel { DataContext = fb };
+            SetDock(fields, Dock.Top);
+            panel.Children.Add(fields);
+            panel.Children.Add(legs);
+            return panel;
+        }
+
+        /// <summary>
+        /// Тип данных ноги: выбор из допустимых (как на вкладке шаблонов), если их больше одного, иначе - только показ
+        /// </summary>
+        private static FrameworkElementFactory DataTypeCell()
+        {
+            var allowed = new Style(typeof(ComboBoxItem));
+            allowed.Setters.Add(new Setter(IsEnabledProperty, new Binding("Item1")));
+            var choice = new FrameworkElementFactory(typeof(ComboBox));
+            choice.SetBinding(ItemsControl.ItemsSourceProperty, new Binding { Converter = new AvaliableArgumentTypes() });
+            choice.SetValue(ItemsControl.DisplayMemberPathProperty, "Item2");
+            choice.SetValue(ItemsControl.ItemContainerStyleProperty, allowed);
+            choice.SetValue(Selector.SelectedValuePathProperty, "Item2");
+            choice.SetBinding(Selector.SelectedValueProperty, new Binding("DataTypeString") { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
+            choice.SetBinding(VisibilityProperty, new Binding("CanChooseDataType2Visibility"));
+            var fixedType = new FrameworkElementFactory(typeof(TextBlock));
+            fixedType.SetBinding(TextBlock.TextProperty, new Binding("DataTypeString"));
+            fixedType.SetBinding(VisibilityProperty, new Binding("CanChooseDataType2VisibilityInverted"));
+            var cell = new FrameworkElementFactory(typeof(Grid));
+            cell.SetBinding(ToolTipProperty, new Binding { Converter = new AvaliableArgumentTypeConvertor() });
+            cell.AppendChild(choice);
+            cell.AppendChild(fixedType);
+            return cell;
+        }
+
+        /// <summary>
+        /// Флаги выхода - флажками (FlagName, IsSet)
+        /// </summary>
+        private static FrameworkElementFactory FlagsCell()
+        {
+            var flag = new FrameworkElementFactory(typeof(CheckBox));
+            flag.SetBinding(ContentControl.ContentProperty, new Binding("FlagName"));
+            flag.SetBinding(ToggleButton.IsCheckedProperty, new Binding("IsSet"));
+            flag.SetValue(MarginProperty, new Thickness(0, 0, 6, 0));
+            var row = new FrameworkElementFactory(typeof(StackPanel));
+            row.SetValue(StackPanel.OrientationProperty, Orientation.Horizontal);
+            var flags = new FrameworkElementFactory(typeof(ItemsControl));
+            flags.SetBinding(ItemsControl.ItemsSourceProperty, new Binding("FlagsModel"));
+            flags.SetValue(ItemsControl.ItemsPanelProperty, new ItemsPanelTemplate(row));
+            flags.SetValue(ItemsControl.ItemTemplateProperty, new DataTemplate { VisualTree = flag });
+            return flags;
         }
 
         /// <summary>
