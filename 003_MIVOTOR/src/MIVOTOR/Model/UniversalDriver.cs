@@ -174,7 +174,6 @@ namespace MIVOTOR.Model
         /// <param name="preference">A configuration.</param>
         public virtual void Initialize(NodeHierarchy preference)
         {
-            _channelBranch = preference;
             DoRegisterStatistics(preference);
             
             RotorInternal.SourcesChanged -= RotorSourcesChanged;
@@ -184,6 +183,7 @@ namespace MIVOTOR.Model
             DataPacker.Initialize(preference);
             ProtoPacker.Initialize(preference);
             Channel.Initialize(preference);
+            _channelBranch = preference; // последним: цикл DoExec берёт задачи только после настройки канала
         }
 
         private void RotorSourcesChanged(object sender, NodesChangedEventArgs e)
