@@ -104,7 +104,6 @@ namespace Configurator.Tests
         var t = ComTransport.Instance;
         var answers = Exchange(t, h => t.Send(EAction.READ, 888, null, h, true));
         // window 0, length; window 0 again, a 64-byte window and the last partial one (4 bytes)
-
         Assert.Equal(new[] { EStatus.WRITE_SUCCESFUL, EStatus.READ_SUCCESFUL, EStatus.WRITE_SUCCESFUL, EStatus.READ_SUCCESFUL, EStatus.READ_SUCCESFUL }, answers.Select(a => a.Item1).ToArray());
         Assert.Equal(Config, t.ReadConfigStream.ToArray());
       }
