@@ -15,6 +15,8 @@ namespace System
         {
             switch (dataType)
             {
+                case TypeCode.Boolean:
+                    return 1;
                 case TypeCode.Byte:
                     return 1;
                 case TypeCode.SByte:
@@ -31,6 +33,8 @@ namespace System
                     return 4;
                 case TypeCode.Double:
                     return 8;
+                case TypeCode.DateTime:
+                    return 4;
                 default:
                     return 0;
             }
@@ -42,7 +46,7 @@ namespace System
             switch (dataType)
             {
                 case TypeCode.Boolean:
-                    val = (data[pos++] == 0).ToString();
+                    val = (data[pos++] != 0).ToString();
                     break;
                 case TypeCode.Byte:
                     val = data[pos++].ToString();
@@ -73,6 +77,10 @@ namespace System
                 case TypeCode.Double:
                     val = (BitConverter.ToDouble(data, pos)).ToString();
                     pos += 8;
+                    break;
+                case TypeCode.DateTime:
+                    val = new DateTime(1970, 1, 1).AddSeconds(BitConverter.ToUInt32(data, pos)).ToString();
+                    pos += 4;
                     break;
             }
             return val;

@@ -49,6 +49,7 @@ namespace System
 
         case TypeCode.Single: value = BitConverter.ToSingle(data, pos).ToString(); pos += 4; break;
         case TypeCode.Double: value = BitConverter.ToDouble(data, pos).ToString(); pos += 8; break;
+        case TypeCode.DateTime: value = new DateTime(1970, 1, 1).AddSeconds(BitConverter.ToUInt32(data, pos)).ToString(); pos += 4; break;
       }
       return value;
     }
