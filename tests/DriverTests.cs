@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using MinoVel.Entities;
 using MinoVel.Infrastructure.Common;
+using MELVINO.Model;
+using MIVOTOR.Model;
 using MivotorMinoVel_Tcp;
 using Xunit;
 
@@ -155,6 +157,46 @@ namespace Configurator.Tests
         host.Clear();
         Assert.Equal(DateTime.Now.Day.ToString(), host.WaitValue(day.Id));
       }
+    }
+  }
+
+  // The driver's parts without the device: the cache of first-ordered tasks.
+  public class DriverPartsTests
+  {
+    private static MivotorMwComTask Task(M12Controller<ComSettings> controller)
+    {
+      return new MivotorMwComTask { Id = Guid.NewGuid(), Controller = controller };
+    }
+
+    [Fact]
+    public void CacheListsTheInitialTasksByController()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var task = Task(ctrl);
+      Assert.Equal(new[] { task }, new TaskCache<ComSettings>(task).GetComtrollerTasks(ctrl));
+    }
+
+    [Fact]
+    public void CacheKeepsATaskAddedAgainOnce()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var cache = new TaskCache<ComSettings>();
+      var task = Task(ctrl);
+      cache.AddTask(task);
+      cache.AddTask(task);
+      cache.RemoveTask(task);
+      Assert.Empty(cache.GetComtrollerTasks(ctrl));
+    }
+
+    [Fact]
+    public void CacheListsAControllersTasksApartFromLaterChanges()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var cache = new TaskCache<ComSettings>();
+      cache.AddTask(Task(ctrl));
+      foreach (var t in cache.GetComtrollerTasks(ctrl))
+        cache.AddTask(Task(ctrl));
+      Assert.Equal(2, cache.GetComtrollerTasks(ctrl).Count());
     }
   }
 

@@ -13,7 +13,7 @@ namespace MELVINO.Model
             
             foreach (var task in initTasks)
             {
-                lock (_allTasks) _allTasks.Add(task.Id, task); 
+                AddTask(task); 
             }
         }
         
@@ -28,8 +28,11 @@ namespace MELVINO.Model
         public IEnumerable<MivotorMwTaskBase<IChannelData>> GetComtrollerTasks(M12Controller<IChannelData> controller)
         {
             List<MivotorMwTaskBase<IChannelData>> res;
-            _controllerTasks.TryGetValue(controller, out res);
-            return res; 
+            lock (_allTasks)
+            {
+                _controllerTasks.TryGetValue(controller, out res);
+                return res == null ? null : res.ToList(); 
+            }
         }
 
         public void AddTask(MivotorMwTaskBase<IChannelData> task) 
@@ -38,14 +41,19 @@ namespace MELVINO.Model
             if (task.Controller == null) throw new NullReferenceException("task.Controller");
             if (task.Id == Guid.Empty) throw new ArgumentException("task.Id is Empty");
 
-            lock (_allTasks) _allTasks[task.Id] = task;
+            lock (_allTasks)
+            {
+                MivotorMwTaskBase<IChannelData> old;
+                if (_allTasks.TryGetValue(task.Id, out old)) RemoveTask(old);
+                _allTasks[task.Id] = task;
 
-            List<MivotorMwTaskBase<IChannelData>> controllerTasks;
+                List<MivotorMwTaskBase<IChannelData>> controllerTasks;
             
-            if (!_controllerTasks.TryGetValue(task.Controller, out controllerTasks)) 
-                _controllerTasks[task.Controller] = controllerTasks = new List<MivotorMwTaskBase<IChannelData>>(); 
+                if (!_controllerTasks.TryGetValue(task.Controller, out controllerTasks)) 
+                    _controllerTasks[task.Controller] = controllerTasks = new List<MivotorMwTaskBase<IChannelData>>(); 
             
-            controllerTasks.Add(task);
+                controllerTasks.Add(task);
+            }
         }
         
         public void RemoveTask(MivotorMwTaskBase<IChannelData> task)
@@ -54,12 +62,15 @@ namespace MELVINO.Model
             if (task.Controller == null) throw new NullReferenceException("task.Controller");
             if (task.Id == Guid.Empty) throw new ArgumentException("task.Id is Empty");
             
-            lock (_allTasks) _allTasks.Remove(task.Id); 
-            
-            List<MivotorMwTaskBase<IChannelData>> controllerTasks;
-            if (_controllerTasks.TryGetValue(task.Controller, out controllerTasks))
+            lock (_allTasks)
             {
-                controllerTasks.Remove(task);
+                _allTasks.Remove(task.Id); 
+            
+                List<MivotorMwTaskBase<IChannelData>> controllerTasks;
+                if (_controllerTasks.TryGetValue(task.Controller, out controllerTasks))
+                {
+                    controllerTasks.Remove(task);
+                }
             }
         }
 
