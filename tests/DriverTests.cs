@@ -160,9 +160,23 @@ namespace Configurator.Tests
     }
   }
 
-  // The driver's parts without the device: the cache of first-ordered tasks.
+  // The driver's parts without the device: the rotor's read batches, the cache of first-ordered tasks.
   public class DriverPartsTests
   {
+    [Fact]
+    public void BatchesReadsWithinTheControllersMaxDataLen() // J57: 1 + 4, then 4 + 2 each, of at most 20
+    {
+      var rotor = new MivotorMwRotor_Com();
+      var root = new Node { Id = Guid.NewGuid(), DisplayName = "Источники" };
+      var ctrl = Host.Controller(3);
+      ctrl.ParentId = root.Id;
+      var netVars = Enumerable.Range(0, 4).Select(i => Host.NetVar((ushort)i, "Int32")).ToArray();
+      var nvs = new Node { Id = Guid.NewGuid(), DisplayName = "Сетевые переменные", Tags = new Tag[] { "NetworkVariables" }, ParentId = ctrl.Id, Properties = netVars };
+      rotor.SetSources(NodeHierarchy.CreateHierarchy(new[] { root, ctrl, nvs }, root.Id));
+      rotor.Subscribe(netVars.Select(p => p.Id).ToList());
+      Assert.Equal(3, ((ChangedVarsInfo<ComSettings>)rotor.GetNextQueueCommand().TaskData).NetVars.Count());
+    }
+
     private static MivotorMwComTask Task(M12Controller<ComSettings> controller)
     {
       return new MivotorMwComTask { Id = Guid.NewGuid(), Controller = controller };

@@ -119,8 +119,10 @@ namespace MELVINO.Model
                 {
                     if (Queue[netVarsNum].Controller == t.Controller)
                     {
+                        var netVarLength = TypeTools.GetTypeLength(Queue[netVarsNum].DataType) * Queue[netVarsNum].ArrayLength + 2;
+                        if (cmdDataLenth + netVarLength > lengthControler) break;
                         cmdData.Add(Queue[netVarsNum]);
-                        cmdDataLenth += TypeTools.GetTypeLength(Queue[netVarsNum].DataType) * Queue[netVarsNum].ArrayLength + 2;
+                        cmdDataLenth += netVarLength;
                     }
                 }
             // Формируем команду. 
