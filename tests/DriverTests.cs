@@ -160,7 +160,7 @@ namespace Configurator.Tests
     }
   }
 
-  // The driver's parts without the device: the rotor's read batches, the cache of first-ordered tasks.
+  // The driver's parts without the device: the rotor's read batches, the driver's timer, the cache of first-ordered tasks.
   public class DriverPartsTests
   {
     [Fact]
@@ -175,6 +175,17 @@ namespace Configurator.Tests
       rotor.SetSources(NodeHierarchy.CreateHierarchy(new[] { root, ctrl, nvs }, root.Id));
       rotor.Subscribe(netVars.Select(p => p.Id).ToList());
       Assert.Equal(3, ((ChangedVarsInfo<ComSettings>)rotor.GetNextQueueCommand().TaskData).NetVars.Count());
+    }
+
+    [Fact]
+    public void StopsItsTimerWhenDisposed() // J55
+    {
+      var driver = new MivotorMwComDriver();
+      driver.Dispose();
+      var raised = false;
+      driver.ChannelChanged += (s, e) => raised = true;
+      Thread.Sleep(1500);
+      Assert.False(raised);
     }
 
     private static MivotorMwComTask Task(M12Controller<ComSettings> controller)

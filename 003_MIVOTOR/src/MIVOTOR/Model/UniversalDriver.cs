@@ -103,6 +103,7 @@ namespace MIVOTOR.Model
         public void Dispose()
         {
             Terminated = true;
+            _timer.Dispose();
 
             ProtoPacker.Dispose();
             Channel.Dispose();
