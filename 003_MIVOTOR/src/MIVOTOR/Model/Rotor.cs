@@ -61,7 +61,7 @@ namespace MIVOTOR.Model {
     private void ParseExcel(string excelData) {
       if (string.IsNullOrWhiteSpace(excelData)) return;
       lock (_excelLocker) {
-        var hash = excelData.Length;
+        var hash = excelData.GetHashCode();
         if (hash == _lastExcelHash) return;
         _lastExcelHash = hash;
         new Thread(() => {

@@ -32,15 +32,22 @@ namespace MIVOTOR.Model.Utils
         {
             object Nothing = System.Reflection.Missing.Value;
             var excel = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
-            var wb = excel.Workbooks.Open(filename, Nothing, Nothing, Nothing, Nothing, Nothing,
-                            Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing);
-             excel.ScreenUpdating = false;
-             var values = DoLoadSources(wb).ToList();
-             wb.Close(true, Nothing, Nothing);
-             excel.Quit();
-             releaseObject(wb);
-             releaseObject(excel);
-             return values;
+            Workbook wb = null;
+            try
+            {
+                wb = excel.Workbooks.Open(filename, Nothing, Nothing, Nothing, Nothing, Nothing,
+                                Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing);
+                excel.ScreenUpdating = false;
+                var values = DoLoadSources(wb).ToList();
+                return values;
+            }
+            finally
+            {
+                if (wb != null) wb.Close(true, Nothing, Nothing);
+                excel.Quit();
+                releaseObject(wb);
+                releaseObject(excel);
+            }
         }
 
       private static List<NodeChange> FillBranch(string[,] values)
