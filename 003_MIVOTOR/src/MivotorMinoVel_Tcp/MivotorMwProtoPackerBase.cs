@@ -103,9 +103,9 @@ namespace MivotorMinoVel_Tcp
                 }
 
                 var len = BitConverter.ToUInt16(buff, 1);
-                if (len == 0)
+                if (len < _minPacketLength)
                 {
-                    // Длина равна 0?
+                    // Длина меньше минимальной?
                     buff = SkipToHeader(buff.Skip(1).ToArray()); // ошибка, пропускаем байт, ищем новый заголовок
                     continue;
                 }

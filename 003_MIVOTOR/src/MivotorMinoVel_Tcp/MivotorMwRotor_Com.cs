@@ -9,7 +9,8 @@ namespace MivotorMinoVel_Tcp
     {
         protected override MivotorMwComTask DoSendQuery()
         {
-            if (DateTime.Now.Second + _defaultTimeout.TotalSeconds >= 60)
+            var now = DateTime.Now;
+            if (now.Second + _defaultTimeout.TotalSeconds >= 60)
             {
                 Debug.WriteLine("===It's silence time");
                 return new MivotorMwComTask()
@@ -21,7 +22,7 @@ namespace MivotorMinoVel_Tcp
                     Retries = 1,
                     TaskData = new SilenceTaskInfo(),
                     TaskType = EMivotorMwTaskType.RegisterRequest,
-                    Timeout = new TimeSpan(0,0,60-DateTime.Now.Second+1)
+                    Timeout = new TimeSpan(0,0,60-now.Second+1)
                 };
             }
             return base.DoSendQuery();

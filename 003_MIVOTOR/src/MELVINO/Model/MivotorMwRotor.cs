@@ -449,11 +449,14 @@ namespace MELVINO.Model
                     CheckControllerNetVars(ctrl);
             }
 
-            var deletedControllers = _controllers.Where(c => !ctrls.Any(cc => cc.Node.Id == c.SourceID)).ToList();
+            lock (_controllers)
+            {
+                var deletedControllers = _controllers.Where(c => !ctrls.Any(cc => cc.Node.Id == c.SourceID)).ToList();
             
 
-            if (deletedControllers.Any())
-                _controllers.RemoveAll(c => deletedControllers.Contains(c));
+                if (deletedControllers.Any())
+                    _controllers.RemoveAll(c => deletedControllers.Contains(c));
+            }
             return changes;
         }
 

@@ -28,7 +28,7 @@ namespace MELVINO.Model
             ushort add;
             if (rtrSrc != null && rtrSrc.Length > 0)
             {
-               ushort.TryParse(rtrSrc[0], out add);
+               if (!ushort.TryParse(rtrSrc[0], out add)) return null;
             }
             else add=0;
             RetranslatorKind kind;
@@ -79,7 +79,7 @@ namespace MELVINO.Model
             };
          });
          var all = retrs.ToArray();
-         if (all.Take(all.Length - 1).Any(r => r.retranslationKind == RetranslatorKind.Missing)) return null;
+         if (all.Contains(null) || all.Take(all.Length - 1).Any(r => r.retranslationKind == RetranslatorKind.Missing)) return null;
          return new Route(all);
       }
    }

@@ -72,7 +72,7 @@ namespace MIVOTOR.Model.Utils
                   {
                      case "Объект":
                         stack = stack.Take(level).ToList();
-                        var parent = level == 0 ? (Guid?) null : stack.Last().Id;
+                        var parent = level == 0 || !stack.Any() ? (Guid?) null : stack.Last().Id;
                         curNode = new Node(){                           
                            Id = entityId,
                            DisplayName = values[rw, clmn],
