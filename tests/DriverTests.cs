@@ -4,6 +4,8 @@ using System.Linq;
 using System.Threading;
 using MinoVel.Entities;
 using MinoVel.Infrastructure.Common;
+using MELVINO.Model;
+using MIVOTOR.Model;
 using MivotorMinoVel_Tcp;
 using Xunit;
 
@@ -155,6 +157,71 @@ namespace Configurator.Tests
         host.Clear();
         Assert.Equal(DateTime.Now.Day.ToString(), host.WaitValue(day.Id));
       }
+    }
+  }
+
+  // The driver's parts without the device: the rotor's read batches, the driver's timer, the cache of first-ordered tasks.
+  public class DriverPartsTests
+  {
+    [Fact]
+    public void BatchesReadsWithinTheControllersMaxDataLen() // J57: 1 + 4, then 4 + 2 each, of at most 20
+    {
+      var rotor = new MivotorMwRotor_Com();
+      var root = new Node { Id = Guid.NewGuid(), DisplayName = "Источники" };
+      var ctrl = Host.Controller(3);
+      ctrl.ParentId = root.Id;
+      var netVars = Enumerable.Range(0, 4).Select(i => Host.NetVar((ushort)i, "Int32")).ToArray();
+      var nvs = new Node { Id = Guid.NewGuid(), DisplayName = "Сетевые переменные", Tags = new Tag[] { "NetworkVariables" }, ParentId = ctrl.Id, Properties = netVars };
+      rotor.SetSources(NodeHierarchy.CreateHierarchy(new[] { root, ctrl, nvs }, root.Id));
+      rotor.Subscribe(netVars.Select(p => p.Id).ToList());
+      Assert.Equal(3, ((ChangedVarsInfo<ComSettings>)rotor.GetNextQueueCommand().TaskData).NetVars.Count());
+    }
+
+    [Fact]
+    public void StopsItsTimerWhenDisposed() // J55
+    {
+      var driver = new MivotorMwComDriver();
+      driver.Dispose();
+      var raised = false;
+      driver.ChannelChanged += (s, e) => raised = true;
+      Thread.Sleep(1500);
+      Assert.False(raised);
+    }
+
+    private static MivotorMwComTask Task(M12Controller<ComSettings> controller)
+    {
+      return new MivotorMwComTask { Id = Guid.NewGuid(), Controller = controller };
+    }
+
+    [Fact]
+    public void CacheListsTheInitialTasksByController()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var task = Task(ctrl);
+      Assert.Equal(new[] { task }, new TaskCache<ComSettings>(task).GetComtrollerTasks(ctrl));
+    }
+
+    [Fact]
+    public void CacheKeepsATaskAddedAgainOnce()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var cache = new TaskCache<ComSettings>();
+      var task = Task(ctrl);
+      cache.AddTask(task);
+      cache.AddTask(task);
+      cache.RemoveTask(task);
+      Assert.Empty(cache.GetComtrollerTasks(ctrl));
+    }
+
+    [Fact]
+    public void CacheListsAControllersTasksApartFromLaterChanges()
+    {
+      var ctrl = M12Controller<ComSettings>.CreateFakeController(3, null);
+      var cache = new TaskCache<ComSettings>();
+      cache.AddTask(Task(ctrl));
+      foreach (var t in cache.GetComtrollerTasks(ctrl))
+        cache.AddTask(Task(ctrl));
+      Assert.Equal(2, cache.GetComtrollerTasks(ctrl).Count());
     }
   }
 

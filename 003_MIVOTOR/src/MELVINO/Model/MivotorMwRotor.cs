@@ -119,8 +119,10 @@ namespace MELVINO.Model
                 {
                     if (Queue[netVarsNum].Controller == t.Controller)
                     {
+                        var netVarLength = TypeTools.GetTypeLength(Queue[netVarsNum].DataType) * Queue[netVarsNum].ArrayLength + 2;
+                        if (cmdDataLenth + netVarLength > lengthControler) break;
                         cmdData.Add(Queue[netVarsNum]);
-                        cmdDataLenth += TypeTools.GetTypeLength(Queue[netVarsNum].DataType) * Queue[netVarsNum].ArrayLength + 2;
+                        cmdDataLenth += netVarLength;
                     }
                 }
             // Формируем команду. 
@@ -447,11 +449,14 @@ namespace MELVINO.Model
                     CheckControllerNetVars(ctrl);
             }
 
-            var deletedControllers = _controllers.Where(c => !ctrls.Any(cc => cc.Node.Id == c.SourceID)).ToList();
+            lock (_controllers)
+            {
+                var deletedControllers = _controllers.Where(c => !ctrls.Any(cc => cc.Node.Id == c.SourceID)).ToList();
             
 
-            if (deletedControllers.Any())
-                _controllers.RemoveAll(c => deletedControllers.Contains(c));
+                if (deletedControllers.Any())
+                    _controllers.RemoveAll(c => deletedControllers.Contains(c));
+            }
             return changes;
         }
 

@@ -32,15 +32,22 @@ namespace MIVOTOR.Model.Utils
         {
             object Nothing = System.Reflection.Missing.Value;
             var excel = (Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("00024500-0000-0000-C000-000000000046")));
-            var wb = excel.Workbooks.Open(filename, Nothing, Nothing, Nothing, Nothing, Nothing,
-                            Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing);
-             excel.ScreenUpdating = false;
-             var values = DoLoadSources(wb).ToList();
-             wb.Close(true, Nothing, Nothing);
-             excel.Quit();
-             releaseObject(wb);
-             releaseObject(excel);
-             return values;
+            Workbook wb = null;
+            try
+            {
+                wb = excel.Workbooks.Open(filename, Nothing, Nothing, Nothing, Nothing, Nothing,
+                                Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing);
+                excel.ScreenUpdating = false;
+                var values = DoLoadSources(wb).ToList();
+                return values;
+            }
+            finally
+            {
+                if (wb != null) wb.Close(true, Nothing, Nothing);
+                excel.Quit();
+                releaseObject(wb);
+                releaseObject(excel);
+            }
         }
 
       private static List<NodeChange> FillBranch(string[,] values)
@@ -65,7 +72,7 @@ namespace MIVOTOR.Model.Utils
                   {
                      case "Объект":
                         stack = stack.Take(level).ToList();
-                        var parent = level == 0 ? (Guid?) null : stack.Last().Id;
+                        var parent = level == 0 || !stack.Any() ? (Guid?) null : stack.Last().Id;
                         curNode = new Node(){                           
                            Id = entityId,
                            DisplayName = values[rw, clmn],
