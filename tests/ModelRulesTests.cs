@@ -87,6 +87,7 @@ namespace Configurator.Tests
       Assert.True(mm.Validate());
 
       mm.AddRegion("rh", 1, 2, "e");
+      Assert.False(mm.Validate());
       var errors = new List<string>();
       Assert.False(mm.Validate((s, o1, o2) => errors.Add(string.Format(s, o1, o2))));
       Assert.Contains("Пересечение переменных в памяти a c e.", errors);

@@ -59,8 +59,8 @@ namespace Configurator.FbCompiler
                     if (intersected && onError != null)
                     {
                         onError("Пересечение переменных в памяти {0} c {1}.", r1.Ref, r2.Ref);
-                        intc = true;
                     }
+                    intc |= intersected;
                 }
                 if (intc)
                     return false;
@@ -117,7 +117,7 @@ namespace Configurator.FbCompiler
         }
         public MemoryRegion AddRegion(string prefix, ushort? startAddress, ushort size, object Ref)
         {
-            var page = string.IsNullOrEmpty(prefix) ? null : Pages[prefix];
+            var page = string.IsNullOrEmpty(prefix) || !Pages.ContainsKey(prefix) ? null : Pages[prefix];
             if (page != null)
             {
                 return page.AddRegion(startAddress.HasValue ? (ushort?)(startAddress.Value + page.Start) : null, size, Ref);
