@@ -95,6 +95,41 @@ namespace Configurator.Tests
     }
 
     [Fact]
+    public void UpdateMatchesItemsByTheCompareFunction()
+    {
+      var list = new List<string[]> { new[] { "a", "1" }, new[] { "b", "1" } };
+      IEnumerableExtension.Update(list, new[] { new[] { "a", "2" } }, (o, n) => new[] { o[0], o[1] + n[1] }, (x, y) => x[0] == y[0]);
+      Assert.Equal(new[] { "a12" }, list.Select(i => i[0] + i[1]));
+    }
+
+    [Fact]
+    public void UpdateKeepsAnItemItCannotUpdate()
+    {
+      var list = new List<string[]> { new[] { "a", "1" } };
+      IEnumerableExtension.Update(list, new[] { new[] { "a", "2" } }, (o, n) => { throw new InvalidOperationException(); }, (x, y) => x[0] == y[0]);
+      Assert.Equal(new[] { "a1" }, list.Select(i => i[0] + i[1]));
+    }
+
+    [Fact]
+    public void ExcludeKeepsItemsSharingAKey()
+    {
+      Assert.Equal(new[] { "a1", "a2" }, new[] { "a1", "a2", "b1" }.Exclude(new[] { "b" }, s => s[0], s => s[0]));
+    }
+
+    [Fact]
+    public void ToGivesTheDefaultForText()
+    {
+      Assert.Equal(5, "abc".To(5));
+    }
+
+    [Fact]
+    public void ToStringArrayStopsAtTheEndOfBooleans()
+    {
+      var toStringArray = typeof(MemoryManager).Assembly.GetType("System.ArrayTools").GetMethod("ToStringArray");
+      Assert.Equal("True False", toStringArray.Invoke(null, new object[] { new byte[] { 0, 1 }, TypeCode.Boolean, 3, 0 }));
+    }
+
+    [Fact]
     public void DeletingATemplateTakesItsFbsTheirLinksAndItselfOutOfASchemeNotOpened() // J50, J51
     {
       var a = new TemplateFB { Id = Guid.NewGuid(), Name = "A" };

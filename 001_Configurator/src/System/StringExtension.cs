@@ -29,7 +29,7 @@ namespace System
                 T to = (T)Convert.ChangeType(from, t);
                 return to;
             }
-            catch (InvalidCastException)
+            catch (Exception)
             {
                 return defValue;
             }

@@ -13,8 +13,8 @@ namespace System.Linq
         {
             var si = source.Select(i1 => sourceFunc(i1));
             var ex = exclude.Select(i2 => excludeFunc(i2));
-            var exs1 = si.Except(ex);
-            var exs = exs1.Select(v => source.Single(r => sourceFunc(r).Equals(v)));
+            var exs1 = new HashSet<keyType>(si.Except(ex));
+            var exs = source.Where(r => exs1.Contains(sourceFunc(r)));
             return exs.ToList();
 
         }
@@ -63,8 +63,9 @@ namespace System.Linq
             {
                 try
                 {
+                    var newItem = updateFunc(item, updateWith.Where(p => equalityComparer(p, item)).Single());
                     whatToUpdate.Remove(item);
-                    whatToUpdate.Add(updateFunc(item, updateWith.Where(p => equalityComparer(p, item)).Single()));
+                    whatToUpdate.Add(newItem);
                 }
                 catch (Exception)
                 {
@@ -124,7 +125,7 @@ namespace System.Linq
 
             public int GetHashCode(T obj)
             {
-                return obj.GetHashCode();
+                return 0; // func decides equality, the items' own hash codes do not follow it
             }
         }
     }
