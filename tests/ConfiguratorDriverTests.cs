@@ -7,7 +7,9 @@ using System.Threading;
 using Configurator.NewTransport;
 using MELVINO.Model;
 using MinoVel.Entities;
+using MinoVel.Infrastructure.Bus.Common;
 using MinoVel.Infrastructure.Common;
+using MinoVel.Infrastructure.Driver;
 using MinoVel.Suppliers.Core.Channel;
 using MIVOTOR.Model;
 using Xunit;
@@ -116,6 +118,73 @@ namespace Configurator.Tests
         Assert.Null(((ChangedVarsInfo<ComSettings>)finished.TaskData).NetVars.First().Value);
         Assert.Equal("3", driver.GetStatInfos().Single(s => s.ParamID == "Driver.Timeouts").Value);
       }
+    }
+
+    // The channel logics a ChannelLogics property would load.
+    private class Logics : IChannelLogics
+    {
+      public bool Disposed;
+      public event EventHandler<ValuesEventArgs> VariablesChanged;
+      public event EventHandler<ValuesEventArgs> StatisticsChanged;
+      public event EventHandler<NodesChangedEventArgs> SourcesChanged;
+      public event EventHandler<ChannelStateEventArgs> ChannelChanged;
+      public void Initialize(NodeHierarchy preference) { }
+      public void SetSources(NodeHierarchy branch) { }
+      public void SetSubscription(IEnumerable<Guid> netVars) { }
+      public IEnumerable<PropertyValue> ChangeDataValues(IEnumerable<PropertyValue> settings) { return settings; }
+      public void RegisterStatistics(NodeHierarchy dstat) { }
+      public void Dispose() { Disposed = true; }
+    }
+
+    private static FieldInfo LogicsField = typeof(ConfiguratorChannel).GetField("_channelLogics", BindingFlags.Instance | BindingFlags.NonPublic);
+
+    private static void Call(ConfiguratorChannel channel, string method, params object[] args)
+    {
+      typeof(ConfiguratorChannel).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(channel, args);
+    }
+
+    [Fact]
+    public void ChannelStoresChangedNodes()
+    {
+      using (var channel = new ConfiguratorChannel())
+      {
+        Call(channel, "NodesChanged", null, new NodesChangedEventArgs(new[] { new NodeChange { NodeChangeType = "NodeAdded", Node = new Node { Id = Guid.NewGuid() } } }));
+      }
+    }
+
+    [Fact]
+    public void ChannelKeepsItsLogicsWhenTheNodeNamesNone()
+    {
+      using (var channel = new ConfiguratorChannel())
+      {
+        var logics = new Logics();
+        LogicsField.SetValue(channel, logics);
+        Call(channel, "UpdateDriver", new NodeHierarchy(new Node { Id = Guid.NewGuid() }));
+        Assert.Same(logics, channel.ChannelLogics);
+      }
+    }
+
+    [Fact]
+    public void ChannelDropsDisposedLogicsWhenNewOnesFail()
+    {
+      using (var channel = new ConfiguratorChannel())
+      {
+        LogicsField.SetValue(channel, new Logics());
+        Call(channel, "DisposeChannelLogics");
+        Assert.ThrowsAny<Exception>(() => Call(channel, "CreateNewChannelLogics")); // no assembly loaded
+        Assert.Null(channel.ChannelLogics);
+      }
+    }
+
+    [Fact]
+    public void ChannelDisposesItsLogics()
+    {
+      var logics = new Logics();
+      using (var channel = new ConfiguratorChannel())
+      {
+        LogicsField.SetValue(channel, logics);
+      }
+      Assert.True(logics.Disposed);
     }
   }
 }

@@ -21,7 +21,7 @@ namespace MinoVel.Suppliers.Core.Channel
 		#region Переменные
 
     private Guid _rootNodeId;
-    private readonly NodeStorage _storage;
+    private readonly NodeStorage _storage = new NodeStorage();
     private IChannelLogics _channelLogics;
 
     private ConfiguratorDriver _driver = new ConfiguratorDriver();
@@ -412,7 +412,7 @@ namespace MinoVel.Suppliers.Core.Channel
 					if (_channelLogics == null)
 						return;
 				}
-				var dllBase64 = driverProp.GetValue();
+				var dllBase64 = driverProp == null ? null : driverProp.GetValue();
 				if (string.IsNullOrEmpty(dllBase64))
 					return;
 
@@ -420,8 +420,8 @@ namespace MinoVel.Suppliers.Core.Channel
 				var newHash = _driverHash != hash;
 				if (newHash || _channelLogics == null)
 				{
-					_driverHash = hash;
 					if (newHash && !TryLoadAssembly(dllBase64)) return;
+					_driverHash = hash;
 					DisposeChannelLogics();
 					try
 					{
@@ -470,6 +470,7 @@ namespace MinoVel.Suppliers.Core.Channel
 			_channelLogics.SourcesChanged -= _transactor_SettingsChanged;
 
 			_channelLogics.Dispose();
+			_channelLogics = null;
 		}
 
 		private bool TryLoadAssembly(string dllBase64)
@@ -561,6 +562,7 @@ namespace MinoVel.Suppliers.Core.Channel
 		{
 			if (_driver != null)
 				_driver.Dispose();
+			DisposeChannelLogics();
 		}
 
 		#endregion
