@@ -53,7 +53,9 @@ namespace Configurator
 				warning = "Данное приложение съело более 30% памяти имеющейся в  системе." + Environment.NewLine + "При таком раскладе скоро в нём что-нибудь да сломается. Рекомендуется в срочном порядке сохранить все изменения, а в идеале ещё бы и перезагрузить конфигуратор.";
 			if (!string.IsNullOrEmpty(warning))
 			{
+				_memoryTimer.Stop();
 				MessageBox.Show(warning + Environment.NewLine + "И не говорите, что вас не предупреждали!", "Обратите внимание", MessageBoxButton.OK, MessageBoxImage.Exclamation);
+				_memoryTimer.Start();
 			}
 		}
 
@@ -121,7 +123,8 @@ namespace Configurator
 						case MessageBoxResult.Cancel:
 							return;
 						case MessageBoxResult.Yes:
-							App.SaveAllChanges(SaveMode.ChangesOnly);
+							if (!App.SaveAllChanges(SaveMode.ChangesOnly))
+								return;
 						break;
 					}
 				}
@@ -188,7 +191,8 @@ namespace Configurator
 					case MessageBoxResult.Cancel:
 						return;
 					case MessageBoxResult.Yes:
-						App.SaveAllChanges(SaveMode.ChangesOnly);
+						if (!App.SaveAllChanges(SaveMode.ChangesOnly))
+							return;
 						break;
 				}
 			}
