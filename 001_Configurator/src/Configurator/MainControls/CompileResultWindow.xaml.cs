@@ -300,10 +300,11 @@ namespace Configurator.MainControls
 
         void Save()
         {
-            var fs = new FileStream(fileTB.Text, FileMode.Create, FileAccess.Write);
-            fs.Write(Config, 0, Config.Length);
-            fs.Flush();
-            fs.Close();
+            using (var fs = new FileStream(fileTB.Text, FileMode.Create, FileAccess.Write))
+            {
+                fs.Write(Config, 0, Config.Length);
+                fs.Flush();
+            }
             Properties.Settings.Default.LastSavePath = fileTB.Text;
             Properties.Settings.Default.LastAction = 1;
             Properties.Settings.Default.Save();
@@ -396,7 +397,7 @@ namespace Configurator.MainControls
             progressString.Text = string.Format("{0} / {1} ({2}%)", _currentPacketNo, _totalPackets, (int)(percentComplete * 100));
             var delta = DateTime.Now - _startWriting;
             var format = @"hh\:mm\:ss";
-            if (delta.TotalSeconds > 5)
+            if (delta.TotalSeconds > 5 && percentComplete > 0)
             {
                 ProgressTiming = delta.ToString(format) + " / " + TimeSpan.FromSeconds((1 - percentComplete) / (percentComplete / delta.TotalSeconds)).ToString(format);
             }

@@ -34,6 +34,8 @@ namespace Configurator.MainControls {
                 ctrl.Dispatcher.BeginInvoke(new Action(() => {
                     ctrl.ShowController();
                     ctrl.StopBusy(string.Empty);
+                    if (ctrl.CurrentCtrl == null)
+                        return;
 
                     Settings.Default.ComPort = ctrl.CurrentCtrl.ComName;
                     Settings.Default.BaudRate = ctrl.CurrentCtrl.BaudRate.ToString();
@@ -246,8 +248,11 @@ namespace Configurator.MainControls {
         }
 
         private void CompareConfiguration(object sender, RoutedEventArgs e) {
+            if (CurrentCtrl == null)
+                return;
+
             var win = new SelectSchemeWindow(Controllers) { Owner = Application.Current.MainWindow };
-            if (win.ShowDialog() == true) {
+            if (win.ShowDialog() == true && win.SelectedScheme != null) {
                 var incoming = CurrentCtrl;
                 var local = win.SelectedScheme;
                 if (incoming == local) {
