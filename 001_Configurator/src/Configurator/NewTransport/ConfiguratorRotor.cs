@@ -184,7 +184,10 @@ namespace Configurator.NewTransport
                             {
                                 callback(vars.Where(v => v != null).ToList());
                             }
-                            catch { }
+                            catch (Exception e)
+                            {
+                                MessageBox.Show("Ошибка при обработке сетевых переменных: " + e.Message);
+                            }
                         }
                     });
                 }

@@ -93,6 +93,7 @@ namespace Configurator.SchemeEditor
                 case "Name":
                 case "SizeMemory":
                     RefreshAssignedAdress();
+                    Fire("TotalMemory");
                     break;
                 default:
                     break;
@@ -214,8 +215,9 @@ namespace Configurator.SchemeEditor
         {
             get
             {
-                uint answer = UInt16.MaxValue;
-                uint.TryParse(_cpv.PreferredAddress, out answer);
+                uint answer;
+                if (!uint.TryParse(_cpv.PreferredAddress, out answer))
+                    answer = UInt16.MaxValue;
                 return answer;
             }
         }
@@ -224,8 +226,9 @@ namespace Configurator.SchemeEditor
         {
             get
             {
-                uint answer = UInt16.MaxValue;
-                uint.TryParse(_cpv.PreferredAddressModbus, out answer);
+                uint answer;
+                if (!uint.TryParse(_cpv.PreferredAddressModbus, out answer))
+                    answer = UInt16.MaxValue;
                 return answer;
             }
         }

@@ -184,7 +184,7 @@ namespace Configurator.SchemeEditor
                 for (int j = 0; j < fb.Inputs.Count(); j++)
                 {
                     if (inputs[j].RegType == RegType.Const)
-                        fb.Inputs.ElementAt(j).CurrentValue = (Variant)(double)fbs[i].Input[j].Value;
+                        fb.Inputs.ElementAt(j).CurrentValue = fbs[i].Input[j].IsArray ? (Variant)fbs[i].Input[j].Values : (Variant)(double)fbs[i].Input[j].Value;
                     else
                         fb.Inputs.ElementAt(j).Adress = (ushort)fbs[i].Input[j].Value;
                 }
