@@ -123,10 +123,11 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void ToStringArrayStopsAtTheEndOfBooleans()
+    public void ToStringArrayReadsBooleansAsWrittenAndStopsAtTheirEnd()
     {
-      var toStringArray = typeof(MemoryManager).Assembly.GetType("System.ArrayTools").GetMethod("ToStringArray");
-      Assert.Equal("True False", toStringArray.Invoke(null, new object[] { new byte[] { 0, 1 }, TypeCode.Boolean, 3, 0 }));
+      var tools = typeof(MemoryManager).Assembly; // 002 has classes of the same names
+      var bytes = tools.GetType("System.TypeTools").GetMethod("GetValuesBytesFromString").Invoke(null, new object[] { TypeCode.Boolean, new[] { "True", "False" } });
+      Assert.Equal("True False", tools.GetType("System.ArrayTools").GetMethod("ToStringArray").Invoke(null, new object[] { bytes, TypeCode.Boolean, 3, 0 }));
     }
 
     [Fact]

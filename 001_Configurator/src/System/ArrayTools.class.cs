@@ -23,7 +23,7 @@ namespace System
             int dataLen = TypeTools.GetTypeLength(dataType.ToString());
             int i = 0;
             List<string> res = new List<string>();
-            while (startoffset + Math.Max(dataLen, 1) <= array.Length && i < arraySize)
+            while (startoffset + dataLen <= array.Length && i < arraySize)
             {
                 res.Add(TypeTools.GetStringValue(array, dataType, ref startoffset));
                 i++;
