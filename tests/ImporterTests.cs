@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -7,6 +8,8 @@ using Configurator.Enums;
 using Configurator.FbCompiler;
 using Configurator.ImportExport;
 using Configurator.Model.M12;
+using Configurator.NewModel;
+using Newtonsoft.Json;
 using Xunit;
 
 namespace Configurator.Tests
@@ -71,6 +74,20 @@ namespace Configurator.Tests
       Assert.Equal(new[] { new Point(10, 20), new Point(30, 40) }, link.PathPoints);
       Assert.Equal(new object[] { "rh:10", "T", (byte)2 }, new object[] { fb.Outputs.Single().Address, fb.Outputs.Single().HumanName, fb.Outputs.Single().Flags });
       Assert.Equal("12", fb.Variables.Single().PreferedAddress);
+    }
+
+    [Fact]
+    public void SchemeJsonKeepsVariableIds() // written as Exporter.DoExportSchema writes it
+    {
+      var template = new TemplateFB { Id = Guid.NewGuid(), Inputs = new TemplateInput[0], Outputs = new TemplateOutput[0],
+        Variables = new[] { new TemplateVariable { Id = Guid.NewGuid(), Name = "V" } } };
+      var fb = new FB(template);
+
+      string error;
+      var s = Importer.LoadSchemeJson(Encoding.Default.GetBytes(JsonConvert.SerializeObject(new NewSchemeModel(new List<FB> { fb }))), out error);
+
+      Assert.Null(error);
+      Assert.Equal(fb.Variables.Single().Id, s.Fbs.Single().Variables.Single().Id);
     }
 
     [Fact]

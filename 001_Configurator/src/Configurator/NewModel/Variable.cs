@@ -34,11 +34,13 @@ namespace Configurator.NewModel
 			Id = Guid.NewGuid();
 			TemplateId = templateFBId;
 			TemplateVariableId = variable.Id;
+			PreferedAddress = variable.PreferedAddress;
 		}
 
 		
 		#region IFbVariable Members
 
+		[DataMember]
 		public Guid Id { get; set; }
 		public Direction Direction { get { return Direction.None; } }
 		public string Description { get; set; }
