@@ -72,11 +72,13 @@ namespace Configurator.ImportExport
 				try
 				{
 					template.Location = fname;
-					var fs = new FileStream(fname, FileMode.Create);
-					var ser = new DataContractSerializer(typeof(TemplateFB));
+					using (var fs = new FileStream(fname, FileMode.Create))
+					{
+						var ser = new DataContractSerializer(typeof(TemplateFB));
 
-					ser.WriteObject(fs, template.GetDTO());
-					fs.Close();
+						ser.WriteObject(fs, template.GetDTO());
+						fs.Close();
+					}
 
 				}
 				catch (Exception ex)
@@ -154,15 +156,17 @@ namespace Configurator.ImportExport
 			}
 			try
 			{
-				var fs = fi.OpenWrite();
-				var dto = schema.NeedReload && !schema.IsLoaded ? schema.Schema : schema.GetDTO();
-				var bytes = Encoding.Default.GetBytes(
-					JsonConvert.SerializeObject(dto));
-				fs.Write(bytes, 0, bytes.Length);
-				fs.Close();
-				schema.Location = fi.FullName;
-				schema.LastWriteUser = dto.LastWriteUser;
-				schema.LastWriteTime = dto.LastWriteTime;
+				using (var fs = fi.Create())
+				{
+					var dto = schema.NeedReload && !schema.IsLoaded ? schema.Schema : schema.GetDTO();
+					var bytes = Encoding.Default.GetBytes(
+						JsonConvert.SerializeObject(dto));
+					fs.Write(bytes, 0, bytes.Length);
+					fs.Close();
+					schema.Location = fi.FullName;
+					schema.LastWriteUser = dto.LastWriteUser;
+					schema.LastWriteTime = dto.LastWriteTime;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -228,12 +232,14 @@ namespace Configurator.ImportExport
 				try
 				{
 					item.Location = fname;
-					var fs = new FileStream(fname, FileMode.Create);
-					var bytes =
-						System.Text.Encoding.Default.GetBytes(
-							JsonConvert.SerializeObject(item.GetDTO()));
-					fs.Write(bytes, 0, bytes.Length);
-					fs.Close();
+					using (var fs = new FileStream(fname, FileMode.Create))
+					{
+						var bytes =
+							System.Text.Encoding.Default.GetBytes(
+								JsonConvert.SerializeObject(item.GetDTO()));
+						fs.Write(bytes, 0, bytes.Length);
+						fs.Close();
+					}
 
 				}
 				catch (Exception ex)
