@@ -628,6 +628,12 @@ namespace Configurator.ImportExport
 			base.ApplyChanges();
 		}
 
+		public override void Unload()
+		{
+			Template.PropertyChanged -= Template_PropertyChanged;
+			base.Unload();
+		}
+
 		public Visibility DescriptionVisibility
 		{
 			get
