@@ -49,7 +49,7 @@ namespace Configurator.NewModel
 					normalizedti.Add(i++, input);
 				}
 
-				fb.Inputs = inputs.Select(p => new Input(normalizedti[p.Key], tmpl.Id)
+				fb.Inputs = inputs.Where(p => normalizedti.ContainsKey(p.Key)).Select(p => new Input(normalizedti[p.Key], tmpl.Id)
 				                               {
 					                               ArraySize = (ushort) p.Value.ArraySize,
 					                               DataType = p.Value.DataType,
