@@ -416,10 +416,13 @@ namespace Configurator.Model.DataStorage
                     }
                     break;
                 case EntityState.Modified:
+                    if (i == null)
+                        goto case EntityState.Added;
                     this.AssignLeg(i, dm);
                     break;
                 case EntityState.Deleted:
-                    dm.DeleteObject(i);
+                    if (i != null)
+                        dm.DeleteObject(i);
                     break;
             }
             return i;
@@ -430,7 +433,7 @@ namespace Configurator.Model.DataStorage
             foreach (DataType dtTemplate in to.AcceptableDataTypes.ToList())
             {
                 if (!this.AcceptableDataTypes.Contains(dtTemplate)) // если в образце отсутствует, то удалить из приёмника
-                    to.RemoveAcceptableDataType(dtTemplate);
+                    to.RemoveAcceptableDataType(dtTemplate, dm);
             }
             foreach (DataType dt in this.AcceptableDataTypes.ToList())
             {

@@ -345,7 +345,7 @@ namespace Configurator.Model.DataStorage
 
         public Variant DefValue { get { return (Variant)DefaultValue; } set { DefaultValue = (String)value; } }
 
-        public Int16 Order { get { return FbTemplateInput.InputOrder; } set { FbTemplateInput.InputOrder = value; } }
+        public Int16 Order { get { return FbTemplateInput.InputOrder; } set { InputOrder = (Byte)value; } }
         public UInt16 MaxArraySize { get { return (UInt16) FbTemplateInput.MaxArrayLength; } set { throw new InvalidOperationException(); } }
         public DataType DataType { get { return (DataType)this.DataTypeInt; } set { DataTypeInt = (Byte) value; } }
         [Obsolete("Разобраться зачем используется это поле")]

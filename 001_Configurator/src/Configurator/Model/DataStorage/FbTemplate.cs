@@ -485,11 +485,12 @@ namespace Configurator.Model.DataStorage
 
         public IFB CopyTo(DataModel dm)
         {
+            FbTemplate to = this;
             switch (EntityState)
             {
                 case EntityState.Added:
                     dm.FbTemplates.AddObject(
-                        new FbTemplate()
+                        to = new FbTemplate()
                             {
                                 _Description = this._Description,
                                 _DictFolderId = this._DictFolderId,
@@ -528,7 +529,7 @@ namespace Configurator.Model.DataStorage
 
                 default:
 
-                    return this;
+                    return to;
             }
         }
 

@@ -433,12 +433,15 @@ namespace Configurator.Model.DataStorage
                     }
                 case EntityState.Modified:
                     {
+                        if (targetOutput == null)
+                            goto case EntityState.Added;
                         AssignLeg(targetOutput, dm);
                         break;
                     }
                 case EntityState.Deleted:
                     {
-                        dm.DeleteObject(targetOutput); 
+                        if (targetOutput != null)
+                            dm.DeleteObject(targetOutput);
                         break;
                     }
             }
@@ -451,7 +454,7 @@ namespace Configurator.Model.DataStorage
             {
                 if (!AcceptableDataTypes.Contains(dt))
                 {
-                    to.RemoveAcceptableDataType(dt);
+                    to.RemoveAcceptableDataType(dt, dm);
                 }
             }
 

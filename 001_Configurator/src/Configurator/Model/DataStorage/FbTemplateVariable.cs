@@ -305,12 +305,15 @@ namespace Configurator.Model.DataStorage
                     }
                 case EntityState.Modified:
                     {
+                        if (targetvar == null)
+                            goto case EntityState.Added;
                         AssignLeg(targetvar, dm);
                         break;
                     }
                 case EntityState.Deleted:
                     {
-                        dm.DeleteObject(targetvar);
+                        if (targetvar != null)
+                            dm.DeleteObject(targetvar);
                         break;
                     }
             }
@@ -341,7 +344,8 @@ namespace Configurator.Model.DataStorage
                 Description=Description,
                 Id=Guid.NewGuid(),
                 Name = (Name == null) ? "<имя не задано>" : Name,
-                PreferedAddress = PreferedAddress
+                PreferedAddress = PreferedAddress,
+                VariableOrder = VariableOrder
             };
         }
 
