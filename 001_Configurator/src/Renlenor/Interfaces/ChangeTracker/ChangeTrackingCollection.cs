@@ -32,7 +32,6 @@ namespace Renlenor.Interfaces.ChangeTracker
             foreach (var item in list)
             {
                 Add(item);
-                changeTracker.Add(item);
             }
         }
 
@@ -42,7 +41,6 @@ namespace Renlenor.Interfaces.ChangeTracker
             foreach (var item in list)
             {
                 Add(item);
-                changeTracker.Add(item);
             }
         }
         
@@ -61,7 +59,9 @@ namespace Renlenor.Interfaces.ChangeTracker
 
         protected override void SetItem(int index, T item)
         {
+            changeTracker[index].PropertyChanged -= ItemPropertyChanged;
             changeTracker[index] = item;
+            item.PropertyChanged += ItemPropertyChanged;
             base.SetItem(index, item);
         }
 

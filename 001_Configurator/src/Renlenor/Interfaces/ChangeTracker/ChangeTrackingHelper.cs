@@ -82,14 +82,14 @@ namespace Renlenor.Interfaces.ChangeTracker
                 }
                 item.PropertyChanged += new PropertyChangedEventHandler(OnItemChanged);  
             }
-            if (!Contains(item))
-                base.InsertItem(index, item);
+            base.InsertItem(index, item);
             deletedItems.Remove(item);
         }
 
         protected override void SetItem(int index, T item)
         {
-            base.SetItem(index, item);
+            RemoveItem(index);
+            InsertItem(index, item);
         }
 
         protected override void RemoveItem(int index)
@@ -97,11 +97,11 @@ namespace Renlenor.Interfaces.ChangeTracker
             if (Tracking)
             {
                 var itemToRemove = Items[index];
+                //unsubscribe the removed item
+                itemToRemove.PropertyChanged -= OnItemChanged; 
                 if (itemToRemove.TrackingState != ETrackingInfo.Created)
                 {
                     itemToRemove.TrackingState = ETrackingInfo.Deleted;
-                    itemToRemove.PropertyChanged -= OnItemChanged; 
-                    //unsubscribe if item is deleted
                     if (!deletedItems.Contains(itemToRemove))
                     {
                         deletedItems.Add(itemToRemove);
