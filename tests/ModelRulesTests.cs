@@ -8,7 +8,9 @@ using Configurator.Enums;
 using Configurator.FbCompiler;
 using Configurator.Model;
 using Configurator.NewModel;
+using Renlenor.Arm.Display.PublishedProperties;
 using Renlenor.Controls.SchemeEditor;
+using Renlenor.Interfaces.Silverlight.Client.Design;
 using Xunit;
 
 namespace Configurator.Tests
@@ -117,6 +119,42 @@ namespace Configurator.Tests
       scheme.RemoveTemplateFbs(null); // the library cleared
       Assert.Empty(scheme.Fbs);
       Assert.Empty(scheme.Templates);
+    }
+
+    private class Dependent : PublishedProperty
+    {
+      public Dependent(object dependency) { Dependency = dependency; }
+      public override bool CanRead => true;
+      public override bool CanWrite => true;
+      public override bool HasValue => false;
+      public override string Name => "Width";
+      public override object Value { get; set; }
+      public override Type ValueType => typeof(double);
+      public override PropertyKind PropertyKind => PropertyKind.PropertyInfo;
+      public override object Element => null;
+    }
+
+    private class Plain : IPublishedProperty
+    {
+      public bool CanRead => true;
+      public bool CanWrite => true;
+      public bool HasValue => false;
+      public string Name => "Width";
+      public object Value { get; set; }
+      public Type ValueType => typeof(double);
+      public PropertyKind PropertyKind => PropertyKind.PropertyInfo;
+      public object Element => null;
+      public event EventHandler<ValueChangedEventArgs> ValueChanged;
+      public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
+    }
+
+    [Fact]
+    public void EqualPublishedPropertiesHashAlike()
+    {
+      var comparer = new IPublishedPropertyComparer();
+      IPublishedProperty dependent = new Dependent(new object()), plain = new Plain();
+      Assert.True(comparer.Equals(dependent, plain));
+      Assert.Equal(comparer.GetHashCode(dependent), comparer.GetHashCode(plain));
     }
   }
 }

@@ -24,7 +24,7 @@ namespace Renlenor.Arm.Display.PublishedProperties
         public int GetHashCode(IPublishedProperty obj)
         {
             if (obj == null) return 0;
-            return obj.Name.GetHashCode() + (obj is PublishedProperty && ((PublishedProperty)obj).Dependency != null ? ((PublishedProperty)obj).Dependency.GetHashCode() : 0);
+            return obj.Name.GetHashCode();
         }
     }
 }
