@@ -160,7 +160,7 @@ namespace Renlenor.Controls.SchemeEditor
 				{
 						case "Name":
 						if (Name == e.OldValue.ToString())
-							this._name = e.NewValue.ToString();
+							this.Name = e.NewValue.ToString();
 						break;
 
 						case "AcceptableDataTypes":
@@ -168,7 +168,7 @@ namespace Renlenor.Controls.SchemeEditor
 						{
 							if (this.AcceptableDataTypes == null)
 								this._acceptableDataTypes = new List<DataType>();
-							if (this.AcceptableDataTypes.Count() < this.Template._acceptableDataTypes.Count)
+							if (this.Template._acceptableDataTypes != null)
 							{
 								foreach (var dt in this.Template.AcceptableDataTypes)
 								{
@@ -176,15 +176,12 @@ namespace Renlenor.Controls.SchemeEditor
 									{
 										this.AddAcceptableDataType(dt);
 									}
-									else
-									{
-										foreach (var dat in this.AcceptableDataTypes.ToList())
-										{
-											if (!this.Template.AcceptableDataTypes.Contains(dat))
-												this.RemoveAcceptableDataType(dat);
-										}
-									}
 								}
+							}
+							foreach (var dat in this.AcceptableDataTypes.ToList())
+							{
+								if (this.Template._acceptableDataTypes == null || !this.Template.AcceptableDataTypes.Contains(dat))
+									this.RemoveAcceptableDataType(dat);
 							}
 							if (this.AcceptableDataTypes != null
 							    && this.AcceptableDataTypes.Any()
@@ -205,6 +202,12 @@ namespace Renlenor.Controls.SchemeEditor
 						break;
 				}
 			}
+		}
+
+		internal void Unload()
+		{
+			if (this._template != null)
+				this._template.PropertyValueChanged -= template_PropertyValueChanged;
 		}
 
 		public ConnectionPointVM(FBTemplateVM owner, IFbLeg source)
@@ -575,7 +578,7 @@ namespace Renlenor.Controls.SchemeEditor
 					
 					IsModbusAddressCorect = rean == nrean;
 
-					nrean += minOtherExceptArchive;
+					nrean += string.IsNullOrEmpty(PreferredAddressPage) ? minOtherExceptArchive : (ushort)0;
 					_preferredAddressModbus = (string.IsNullOrEmpty(PreferredAddressPage) ? nrean.ToString() : PreferredAddressPage + ":" + nrean.ToString());
 				}
 				

@@ -389,6 +389,8 @@ namespace Renlenor.Controls.SchemeEditor
 		}
 
 		public virtual void Unload() {
+			foreach (var leg in i.Concat(o).Concat(v))
+				leg.Unload();
 			i.Clear();
 			o.Clear();
 			v.Clear();
