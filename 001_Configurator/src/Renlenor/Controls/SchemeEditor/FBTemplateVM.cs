@@ -539,6 +539,7 @@ namespace Renlenor.Controls.SchemeEditor
 			};
 			bool IsMax = InputsCount == AllInputs.Count();
 			i.Add(new ConnectionPointVM(this, templateInp));
+			i.Last().PropertyChanged += legPropertyChanged;
 			if (IsMax)
 				InputsCount += 1;
 			Fire(() => MinInputs);
@@ -561,6 +562,7 @@ namespace Renlenor.Controls.SchemeEditor
 			};
 			bool IsMax = OutputsCount == AllOutputs.Count();
 			o.Add(new ConnectionPointVM(this, templateOut));
+			o.Last().PropertyChanged += legPropertyChanged;
 			if (IsMax)
 				OutputsCount += 1;
 			Fire(() => MinOutputs);
@@ -581,6 +583,7 @@ namespace Renlenor.Controls.SchemeEditor
 				Order = (byte)order
 			};
 			v.Add(new ConnectionPointVM(this, prevar));
+			v.Last().PropertyChanged += legPropertyChanged;
 			DoUpdateAllLegs();
 		}
 
@@ -610,6 +613,7 @@ namespace Renlenor.Controls.SchemeEditor
                 default:
 					throw new InvalidOperationException("Configurator: Undeclared leg type!");
 			}
+			pointvm.PropertyChanged += legPropertyChanged;
 			DoUpdateAllLegs();
 		}
 
@@ -630,7 +634,7 @@ namespace Renlenor.Controls.SchemeEditor
 				VisibleOutputs = OutputsCount,
 				Code = FbType,
 				ColorInt = GetInt(Color),
-				Description = Description,
+				Description = _description,
 				Id = Id,
 				IsRuntime = IsRuntime,
 				MinInputs = MinInputs,
