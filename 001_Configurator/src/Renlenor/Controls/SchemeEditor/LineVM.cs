@@ -30,6 +30,8 @@ namespace Renlenor.Controls.SchemeEditor
         {
             dest = destPoint;
             src = srcPoint;
+            if (pathPoints != null)
+                PathPoints = new ObservableCollection<PointVM>(pathPoints.Select(p => new CornerPointVM { Coordinates = p }));
             if (doAttach)
             {
                 dest.Attach(src, this);
@@ -52,7 +54,7 @@ namespace Renlenor.Controls.SchemeEditor
                     var ppts = this.PathPoints.OfType<CornerPointVM>().ToList();
                     ppts[0].Coordinates = new Point((src.Coordinates.X + dest.Coordinates.X) / 2.0d, src.Coordinates.Y + 10);
                     ppts[0].UpdateVisualCoordinates();
-                    ppts[1].Coordinates = new Point((src.Coordinates.X + dest.Coordinates.X) / 2.0d, (ppts[0].Coordinates.Y + ppts[2].Coordinates.Y) / 2.0d);
+                    ppts[1].Coordinates = new Point((src.Coordinates.X + dest.Coordinates.X) / 2.0d, (ppts[0].Coordinates.Y + dest.Coordinates.Y - 10) / 2.0d);
                     ppts[1].UpdateVisualCoordinates();
                     ppts[2].Coordinates = new Point((src.Coordinates.X + dest.Coordinates.X) / 2.0d, dest.Coordinates.Y - 10);
                     ppts[2].UpdateVisualCoordinates();
@@ -225,6 +227,8 @@ namespace Renlenor.Controls.SchemeEditor
 
         internal void Detach()
         {
+            src.PointMoved -= EndPointPositionChanged;
+            dest.PointMoved -= EndPointPositionChanged;
             if (DestinationPoint != null)
                 DestinationPoint.Detach(SourcePoint);
 
