@@ -457,6 +457,7 @@ namespace Renlenor.Controls.SchemeEditor
             {
                 var ourPoint = pair.Key;
                 var link = pair.Value;
+                loadedLinkCount++;
                 var srcFB = this._fbs.FirstOrDefault(c => c.Name == link.SourceFbName && (!link.SourceFbOrder.HasValue || c.Order == link.SourceFbOrder));
                 if (srcFB != null)
                 {
@@ -464,7 +465,6 @@ namespace Renlenor.Controls.SchemeEditor
                     if (srcPoint != null)
                     {
                         ourPoint.LinkOutput = srcPoint;
-                        loadedLinkCount++;
                         try
                         {
                             AddConnectionLine(ourPoint, ourPoint.LinkOutput, link.PathPoints);
@@ -476,7 +476,11 @@ namespace Renlenor.Controls.SchemeEditor
                             continue;
                         }
                     }
+                    else
+                        failedLinkCount++;
                 }
+                else
+                    failedLinkCount++;
             }
         }
 
@@ -739,8 +743,8 @@ namespace Renlenor.Controls.SchemeEditor
 
         public ISchemeVM Duplicate()
         {
-            NewSchemeModel schema = GetDTO();
-            Fb32SchemeVM newShem = new Fb32SchemeVM(schema, this._templatesDict.Values);
+            NewSchemeModel schema = IsLoaded ? GetDTO() : Newtonsoft.Json.JsonConvert.DeserializeObject<NewSchemeModel>(Newtonsoft.Json.JsonConvert.SerializeObject(Schema)); // неоткрытая - копия модели файла
+            Fb32SchemeVM newShem = new Fb32SchemeVM(schema, this._templatesDict?.Values ?? _tmplts);
             return newShem;
         }
 
