@@ -139,7 +139,7 @@ namespace Renlenor.Controls.SchemeEditor
                 AllocateLeg(fb, leg, r);
             }
 
-            foreach (var leg in fb.Inputs)
+            foreach (var leg in fb.Inputs.Where(l => !l.Idx.HasValue))
                 r.Add(new Tuple<SchemeItemVM, ConnectionPointVM>(fb, leg));
         }
 
@@ -632,6 +632,13 @@ namespace Renlenor.Controls.SchemeEditor
 
                 int numFb = Word(bytes, IndexOffset);
                 compiledStruct += "№" + numFb + " " + GetFbName(numFb, isRuntime) + Environment.NewLine;
+                if (fbIndex == fbs.Length)
+                {
+                    err += "Лишний " + (isRuntime ? "рантаймовый" : "межмодульный")
+                            + " ФБ в позиции " + fbIndex + ": скомпилировался " + numFb + " ("
+                            + GetFbName(numFb, isRuntime) + ")";
+                    return fbIndex;
+                }
                 schemeStruct += "№" + fbs[fbIndex].FbType + " " + GetFbName(fbs[fbIndex].FbType, isRuntime) + Environment.NewLine;
                 var shouldBe = fbs[fbIndex].FbType;
                 if (shouldBe != numFb)
