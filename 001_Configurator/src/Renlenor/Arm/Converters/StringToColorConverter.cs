@@ -58,7 +58,7 @@ namespace Renlenor.Arm.Converters
                     {
                         if (s[0] == '#' || s[0] == '$' || s[0] == '&') s = s.Substring(1);
                         else if (s.Substring(0,2) == "0x") s = s.Substring(2);
-                        ARGB = UInt32.TryParse(s, System.Globalization.NumberStyles.HexNumber, null, out ARGB) ? ARGB : 0;
+                        ARGB = UInt32.TryParse(s, System.Globalization.NumberStyles.HexNumber, null, out ARGB) ? (s.Length == 6 ? ARGB | 0xFF000000 : ARGB) : 0;
                     }
                     else
                     {
