@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Configurator.Tests
 {
-  // J15, J16, J41-J43: the 0x7E register protocol (MIVOTOR, COMConnection, ComTransport) against the device stand-in.
+  // The 0x7E register protocol (MIVOTOR, COMConnection, ComTransport) against the device stand-in.
   public class ComTransportTests
   {
     // A configuration file as "Добавить CRC" leaves it: 66 bytes, then their CRC16 low byte first (68 bytes, so the
@@ -62,7 +62,7 @@ namespace Configurator.Tests
       return answers;
     }
 
-    // J16: the configuration written as CompileResultWindow.configWrite does: window frames, then CRC (56, 58),
+    // The configuration written as CompileResultWindow.configWrite does: window frames, then CRC (56, 58),
     // apply (50) and the error flags (300).
     private static EStatus[] WriteConfig(Device device, byte[] config)
     {
@@ -93,7 +93,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void WritesAConfigurationAndReadsItBack() // J16, J15
+    public void WritesAConfigurationAndReadsItBack()
     {
       using (var device = new Device())
       {
@@ -110,7 +110,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void RunsAndReadsRamWhileDebugging() // J41, J42, J43
+    public void RunsAndReadsRamWhileDebugging()
     {
       using (var device = new Device())
       {

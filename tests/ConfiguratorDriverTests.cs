@@ -68,7 +68,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void ReadsTheNetVarDescriptors() // J27
+    public void ReadsTheNetVarDescriptors()
     {
       using (var device = new Device())
       using (var channel = new ConfiguratorChannel())

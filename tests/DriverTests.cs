@@ -106,11 +106,11 @@ namespace Configurator.Tests
     }
   }
 
-  // J55-J59: the driver plugged into the host polls, writes and sets the clock of a controller.
+  // The driver plugged into the host polls, writes and sets the clock of a controller.
   public class DriverTests
   {
     [Fact]
-    public void PollsTheSubscribedValues() // J55, J56, J57; with a WaitPeriod, values never read are polled at once
+    public void PollsTheSubscribedValues() // with a WaitPeriod, values never read are polled at once
     {
       using (var host = new Host(new Device()))
       {
@@ -129,7 +129,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void WritesValues() // J58
+    public void WritesValues()
     {
       using (var host = new Host(new Device()))
       {
@@ -145,7 +145,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void SetsTheControllersClock() // J59
+    public void SetsTheControllersClock()
     {
       using (var host = new Host(new Device()))
       {
@@ -164,7 +164,7 @@ namespace Configurator.Tests
   public class DriverPartsTests
   {
     [Fact]
-    public void BatchesReadsWithinTheControllersMaxDataLen() // J57: 1 + 4, then 4 + 2 each, of at most 20
+    public void BatchesReadsWithinTheControllersMaxDataLen() // 1 + 4, then 4 + 2 each, of at most 20
     {
       var rotor = new MivotorMwRotor_Com();
       var root = new Node { Id = Guid.NewGuid(), DisplayName = "Источники" };
@@ -178,7 +178,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void StopsItsTimerWhenDisposed() // J55
+    public void StopsItsTimerWhenDisposed()
     {
       var driver = new MivotorMwComDriver();
       driver.Dispose();
@@ -225,11 +225,11 @@ namespace Configurator.Tests
     }
   }
 
-  // J60: a new controller asks to be registered in second 59 of a minute.
+  // A new controller asks to be registered in second 59 of a minute.
   public class RegistrationTests
   {
     [Fact]
-    public void RegistersANewController() // J60
+    public void RegistersANewController()
     {
       using (var host = new Host(new Device(unregistered: true, mac1: "0A0B0C0D0E0F", mac2: "1A1B1C1D1E1F")))
       {

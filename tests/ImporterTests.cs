@@ -15,7 +15,7 @@ using Xunit;
 namespace Configurator.Tests
 {
   /// <summary>
-  /// Загрузка файлов (J4-J6) и импорт контейнера M12 (J21) через Importer
+  /// Загрузка файлов и импорт контейнера M12 через Importer
   /// </summary>
   public class ImporterTests : IDisposable
   {

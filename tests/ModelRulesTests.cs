@@ -133,7 +133,7 @@ namespace Configurator.Tests
     }
 
     [Fact]
-    public void DeletingATemplateTakesItsFbsTheirLinksAndItselfOutOfASchemeNotOpened() // J50, J51
+    public void DeletingATemplateTakesItsFbsTheirLinksAndItselfOutOfASchemeNotOpened()
     {
       var a = new TemplateFB { Id = Guid.NewGuid(), Name = "A" };
       var b = new TemplateFB { Id = Guid.NewGuid(), Name = "B" };
