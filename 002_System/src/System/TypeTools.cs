@@ -43,8 +43,7 @@ namespace System
         case TypeCode.UInt16: value = BitConverter.ToUInt16(data, pos).ToString(); pos += 2; break;
 
         case TypeCode.Int32:
-          int val32 = BitConverter.ToInt32(data, pos);
-          value = val32.ToString(); pos += 4; break;
+          value = BitConverter.ToInt32(data, pos).ToString(); pos += 4; break;
         case TypeCode.UInt32: value = BitConverter.ToUInt32(data, pos).ToString(); pos += 4; break;
 
         case TypeCode.Single: value = BitConverter.ToSingle(data, pos).ToString(); pos += 4; break;
