@@ -57,23 +57,23 @@ namespace System
       ParseString(x, out PreX, out stringX, out PostX, out PreSX, out PostSX);
       ParseString(y, out PreY, out stringY, out PostY, out PreSY, out PostSY);
       //---------------------------------------
-      int xx = 0;
-      if (xx == 0)
-        xx = string.IsNullOrEmpty(PreSX) ? string.IsNullOrEmpty(PreSY) ? 0 : 1 : string.IsNullOrEmpty(PreSY) ? -1 : string.Compare(PreSX, PreSY);
+      int result = 0;
+      if (result == 0)
+        result = string.IsNullOrEmpty(PreSX) ? string.IsNullOrEmpty(PreSY) ? 0 : 1 : string.IsNullOrEmpty(PreSY) ? -1 : string.Compare(PreSX, PreSY);
 
-      if (xx == 0)
-        xx = CompareNum(PreX, PreY);
+      if (result == 0)
+        result = CompareNum(PreX, PreY);
 
-      if (xx == 0)
-        xx = String.Compare(stringX, stringY, CaseSens ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase);
+      if (result == 0)
+        result = String.Compare(stringX, stringY, CaseSens ? StringComparison.CurrentCulture : StringComparison.CurrentCultureIgnoreCase);
 
-      if (xx == 0)
-        xx = CompareNum(PostX, PostY);
+      if (result == 0)
+        result = CompareNum(PostX, PostY);
 
-      if (xx == 0)
-        xx = String.Compare(PostSX, PostSY);
+      if (result == 0)
+        result = String.Compare(PostSX, PostSY);
 
-      return xx;
+      return result;
     }
     #endregion
   }
