@@ -44,7 +44,7 @@ namespace Configurator.Tests
 
     private static M12Controller<ComSettings> Controller(ushort address, int timeoutMs)
     {
-      return new M12Controller<ComSettings>(null, address: address, hops: 64, timeout: TimeSpan.FromMilliseconds(timeoutMs), retries: 3, sources: null, move: null, units: new Route[] { });
+      return new M12Controller<ComSettings>(null, address: address, maxCmdDataLen: 64, timeout: TimeSpan.FromMilliseconds(timeoutMs), retries: 3, sources: null, settings: null, routes: new Route[] { });
     }
 
     // DoReadNetVars' task 1: ReadNvValues of index 73 (the number of variables).

@@ -83,12 +83,12 @@ namespace Configurator.NewTransport
             }
             M12Controller<ComSettings> ctrl = new M12Controller<ComSettings>(null,
                 address: address,
-                hops: 64,
+                maxCmdDataLen: 64,
                 timeout: tmt,
                 retries: 3,
                 sources: null,
-                move: null,
-                units: new Route[] { });
+                settings: null,
+                routes: new Route[] { });
 
             _queries.Enqueue(new CallbackTask()
             {

@@ -7,24 +7,24 @@ namespace MELVINO.Model
 {
     public partial class M12Controller<IChannelData>
     {
-        /// <param name="hops">Максимальная длина поля данных команды.</param>
+        /// <param name="maxCmdDataLen">Максимальная длина поля данных команды.</param>
         /// <param name="sources">Ветвь источников.</param>
-        /// <param name="move">Ветвь контроллера.</param>
-        /// <param name="units">Маршруты до контроллера.</param>
-        public M12Controller(Guid? sourceId, ushort address, byte hops, TimeSpan timeout, byte retries, NodeHierarchy sources, NodeHierarchy move, IEnumerable<Route> units)
+        /// <param name="settings">Ветвь контроллера.</param>
+        /// <param name="routes">Маршруты до контроллера.</param>
+        public M12Controller(Guid? sourceId, ushort address, byte maxCmdDataLen, TimeSpan timeout, byte retries, NodeHierarchy sources, NodeHierarchy settings, IEnumerable<Route> routes)
         {
             SourceID = sourceId;
             Address = address;
-            MaxCmdDataLen = hops;
+            MaxCmdDataLen = maxCmdDataLen;
             Timeout = timeout;
             Retries = retries;
-            Settings = move;
-            _routes = units == null ? new List<Route>() : units.ToList();
+            Settings = settings;
+            _routes = routes == null ? new List<Route>() : routes.ToList();
             CurrentRoute = _routes.FirstOrDefault();
-            if (move != null)
+            if (settings != null)
             {
                 ChannelData = new IChannelData();
-                ChannelData.Fill(sources, move.Node);
+                ChannelData.Fill(sources, settings.Node);
             }
         }
     }

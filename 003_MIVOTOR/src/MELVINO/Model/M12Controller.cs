@@ -53,9 +53,8 @@ namespace MELVINO.Model
 
         protected override IEnumerable<NodeChange> DoAssurePropExist(Node node, Node NetVarsNode)
         {
-            Node spoolNVs = node;
-            bool changed = spoolNVs.AssurePropExist(new string[] { "AllowReadNetVars" }, "Разрешить чтение СП", "Bool", bool.TrueString, out AllowNetVars);
-            changed |= spoolNVs.AssurePropExist(new string[] { "MivotorMwNvCrc", "DisableSubscribe" }, "CRC сетевых переменных", "String", String.Empty, out NetVarCrcProp);
+            bool changed = node.AssurePropExist(new string[] { "AllowReadNetVars" }, "Разрешить чтение СП", "Bool", bool.TrueString, out AllowNetVars);
+            changed |= node.AssurePropExist(new string[] { "MivotorMwNvCrc", "DisableSubscribe" }, "CRC сетевых переменных", "String", String.Empty, out NetVarCrcProp);
             if (changed)
                 yield return new NodeChange(node, "NodeEdited");
         }
