@@ -33,9 +33,9 @@ namespace MivotorMinoVel_Tcp
             else buff.Add((byte) task.CurrentRoute.Retranslators.Count());
 
             // Признаки: Широковещательность, Ответ от Slave, Пакет ответа
-            buff.Add((byte) ((task.IsAnswerToSlave ? 1 : 0) | 
-                             (task.IsBroadcast ? 1 << 2 : 0) | 
-                             (task.IsAnswerToSlave ? 1 << 3 : 0)));
+            buff.Add((byte) ((task.IsAnswerToSlave ? PacketFlags.IsAnswer : 0) | 
+                             (task.IsBroadcast ? PacketFlags.BroadcastPacket : 0) | 
+                             (task.IsAnswerToSlave ? PacketFlags.PacketFomSlave : 0)));
 
             // Адрес назначения
             buff.AddRange(BitConverter.GetBytes(task.IsAnswerToSlave ? task.Controller.Address : _rotorAddress));
@@ -231,8 +231,7 @@ namespace MivotorMinoVel_Tcp
 
         private static byte[] SkipToHeader(byte[] buff)
         {
-            buff = buff.SkipWhile(t => t != _mivotorMWHeader).ToArray();
-            return buff;
+            return buff.SkipWhile(t => t != _mivotorMWHeader).ToArray();
         }
 
         public override void Initialize(MinoVel.Infrastructure.Common.NodeHierarchy settings)

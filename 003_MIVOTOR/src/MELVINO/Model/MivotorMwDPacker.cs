@@ -73,7 +73,7 @@ namespace MELVINO.Model
                 case EMivotorMwTaskType.WriteValues:
                     var writeValuesInfo = task.TaskData as WriteValuesInfo<IChannelData>;
                     buff.Add((byte) task.Instruction);
-                    buff.AddRange(((ushort) 6).ToBytes());      // Команда записи данных в ДШ
+                    buff.AddRange(M12Controller<IChannelData>.NetVarsCRCIndex.ToBytes());      // Команда записи данных в ДШ
                     buff.AddRange(writeValuesInfo.NVCRC.ToBytes());
                     foreach (var netVarValue in writeValuesInfo.ValuesToSend)
                     {
@@ -137,7 +137,7 @@ namespace MELVINO.Model
                             else
                             {
                                 br.Value = new PropertyValue( data.ToStringArray(TypeTools.GetTypeCode(br.DataType), br.ArrayLength, i), br.Id);
-                                if (br.NetVarIndex == 6 && br.HasValue())
+                                if (br.NetVarIndex == M12Controller<IChannelData>.NetVarsCRCIndex && br.HasValue())
                                     task.Controller.NVCRC = br.GetValue();
                             }
                             
@@ -178,7 +178,7 @@ namespace MELVINO.Model
                         var writtenNetVars = new List<ushort>();
                         foreach (var sb in task.ReceivedPacket)
                         {
-                            if (sb.Length <= 1 || sb[0] != 3) continue; 
+                            if (sb.Length <= 1 || sb[0] != (byte) EMivotorMwInstruction.WriteNvValues) continue; 
                             else
                                 for (var j = 1; j + 2 <= sb.Length; j += 2) writtenNetVars.Add(BitConverter.ToUInt16(sb, j));
                         }
