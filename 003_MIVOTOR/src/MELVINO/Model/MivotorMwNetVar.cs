@@ -17,8 +17,7 @@ namespace MELVINO.Model
       {
          get
          {
-            var tmp = base.NvMetricDbl;
-            return Controller.ShouldConnect ? tmp : 0;
+            return Controller.ShouldConnect ? base.NvMetricDbl : 0;
          }
       }
 

@@ -84,7 +84,7 @@ namespace MELVINO.Model
 
         private static TMivotorMwCommand GetSyncTask()
         {
-            var cmd = new TMivotorMwCommand
+            return new TMivotorMwCommand
             {
                 Controller = M12Controller<IChannelData>.Empty,
                 Error = null,
@@ -99,7 +99,6 @@ namespace MELVINO.Model
                 NeedAnswer = false,
                 IsBroadcast = true
             };
-            return cmd;
         }
         #endregion
 
@@ -232,7 +231,7 @@ namespace MELVINO.Model
         #region Создание ветви для нового контроллера.
         private Node GetNewControllerNode(RegisterRequest info, ushort adr)
         {
-            var node = new Node
+            return new Node
             {
                 Id = Guid.NewGuid(),
                 DisplayName = "Мега12 (" + StringBuffConverter.ToHexStr(info.Mac1, "") + " " + StringBuffConverter.ToHexStr(info.Mac2, "") + ")",
@@ -298,16 +297,13 @@ namespace MELVINO.Model
 
                 }
             };
-            return node;
         }
         #endregion
 
         #region Обработка запроса на регистрацию
         private List<RegisterRequest> DoDistinctRequests(IEnumerable<RegisterRequest> rtask)
         {
-            var comparer = RegisterRequest.Comparer;
-            var result = rtask.Distinct(comparer).ToList();
-            return result;
+            return rtask.Distinct(RegisterRequest.Comparer).ToList();
         }
 
         private string GetRetranslationKindStringMark(RetranslatorKind kind)
@@ -370,9 +366,9 @@ namespace MELVINO.Model
         }
         protected override void DoInitialize(MinoVel.Infrastructure.Common.NodeHierarchy prefererences)
         {
-            var ev = prefererences.Node;
+            var node = prefererences.Node;
 
-            if (ev == null) throw new ArgumentException();
+            if (node == null) throw new ArgumentException();
             var checkNetVarsPeriodNode = prefererences.Node.Properties.FirstOrDefault(p => p.HasTag("CheckNetVarsPeriod"));
             int checkNetVarsPeriod = -1;
             if (checkNetVarsPeriodNode != null && checkNetVarsPeriodNode.HasValue() &&
@@ -432,10 +428,10 @@ namespace MELVINO.Model
                 // с ним свойства
                 if (netVarsNode != null && netVarsNode.Properties != null)
                 {
-                    var ncars = netVarsNode.Properties.Select(p => new MivotorMwNetVar<IChannelData>(p) { Controller = ctrl })
+                    var netVars = netVarsNode.Properties.Select(p => new MivotorMwNetVar<IChannelData>(p) { Controller = ctrl })
                         .ToList();
                     ctrl.SetNetVars(
-                        ncars,
+                        netVars,
                         (s) => SendChangedProperty(s));
 
                     lock (_pendingChanges)
