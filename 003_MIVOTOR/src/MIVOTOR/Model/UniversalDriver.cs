@@ -69,7 +69,7 @@ namespace MIVOTOR.Model
             ProtoPacker = new TProtoPacker();
             Channel = new TChannel();
 
-            var ht = new Thread(this.DoExec) { Name = "UniversalRotorMainThread" };
+            var ht = new Thread(DoExec) { Name = "UniversalRotorMainThread" };
             ht.Start();
 
             RotorInternal.InfoChanged += InternalInfoChanged;
@@ -121,11 +121,11 @@ namespace MIVOTOR.Model
         {
             if (dstat == null) return;
 
-            var dropped = new List<NodeChange>();
-            dropped.AddRange(CreateNecessaryProps(dstat.Node)); // Создаем необходимые свойства.
+            var changes = new List<NodeChange>();
+            changes.AddRange(CreateNecessaryProps(dstat.Node)); // Создаем необходимые свойства.
 
-            if (dropped.Any())
-                DoChangeSetts(dropped.Select(d => d.ToDynamic()).ToList());
+            if (changes.Any())
+                DoChangeSetts(changes.Select(d => d.ToDynamic()).ToList());
             else
             {
                 if (StateInfo != null)
@@ -321,21 +321,17 @@ namespace MIVOTOR.Model
 
         public IReadOnlyCollection<StatRecord<string>> GetStatInfos()
         {
-            var statRecords = DoGetStatInfos()
+            return DoGetStatInfos()
                 .Concat(RotorInternal.GetStatInfos())
                 .Concat(DataPacker.GetStatInfos())
                 .Concat(ProtoPacker.GetStatInfos())
                 .Concat(Channel.GetStatInfos())
                 .ToArray();
-
-            return statRecords;
         }
 
         private IReadOnlyCollection<StatRecord<string>> DoGetStatInfos()
         {
-            var  _statRecords = new StatRecord<string>[] {TimeoutsProp};
-
-            return _statRecords;
+            return new StatRecord<string>[] {TimeoutsProp};
         }
     }
 }

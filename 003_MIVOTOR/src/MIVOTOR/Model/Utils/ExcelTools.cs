@@ -38,8 +38,7 @@ namespace MIVOTOR.Model.Utils
                 wb = excel.Workbooks.Open(filename, Nothing, Nothing, Nothing, Nothing, Nothing,
                                 Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing, Nothing);
                 excel.ScreenUpdating = false;
-                var values = DoLoadSources(wb).ToList();
-                return values;
+                return DoLoadSources(wb).ToList();
             }
             finally
             {
