@@ -13,7 +13,7 @@ namespace Configurator.NewModel
 		{
 			var nm = new NewSchemeModel();
 
-			nm.Address = (uint) 3;
+			nm.Address = 3;
 			nm.Description = schm.Description;
 			nm.ExecuteFrequency = schm.ExecuteFrequency;
 

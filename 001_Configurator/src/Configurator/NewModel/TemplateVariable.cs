@@ -29,7 +29,7 @@ namespace Configurator.NewModel
         [DataMember]
         public byte Order { get; set; }
 
-        [System.ComponentModel.DefaultValue((string)null)]
+        [System.ComponentModel.DefaultValue(null)]
         [DataMember(EmitDefaultValue = false)]
         public List<DataType> AllowedTypes { get; set; } 
 

@@ -33,7 +33,7 @@ namespace Configurator.Model.DataStorage
         public DataType DataType
         {
             get { return (DataType) DataTypeInt; }
-            set { DataTypeInt = (byte) (((int) value)); }
+            set { DataTypeInt = (byte) value; }
         }
 
         /// <summary>

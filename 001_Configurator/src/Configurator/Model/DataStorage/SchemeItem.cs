@@ -540,7 +540,7 @@ namespace Configurator.Model.DataStorage
         /// </summary>
         public int FbType
         {
-            get { return (int)(ushort)FbTemplate.FbType; }
+            get { return (ushort)FbTemplate.FbType; }
             set { throw new InvalidOperationException("Нельзя задавать тип ФБ для элемента схемы!"); }
         }
 
