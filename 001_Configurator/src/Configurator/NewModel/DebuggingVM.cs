@@ -370,7 +370,7 @@ namespace Configurator.NewModel
                                                         e.SendMessage[9],
                                                         e.SendMessage[10]
                                                     }, 0);
-                        if (register == 254)
+                        if (register == Service)
                         {
                             string text = "";
                             switch (e.Message[11])
