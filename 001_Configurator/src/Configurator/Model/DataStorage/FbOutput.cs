@@ -395,11 +395,11 @@ namespace Configurator.Model.DataStorage
             }
         }
 
-        internal void DuplicateTo(SchemeItem existFbt, DataModel dm)
+        internal void DuplicateTo(SchemeItem fb, DataModel dm)
         {
             var fboutput = new FbOutput() { Id = Guid.NewGuid() };
             dm.FbOutputs.AddObject(fboutput);
-            fboutput.SchemeItemId = existFbt.Id;
+            fboutput.SchemeItemId = fb.Id;
             fboutput.ArraySize = ArraySize;
             fboutput.DataType = DataType;
             fboutput.Description = Description;
@@ -409,7 +409,7 @@ namespace Configurator.Model.DataStorage
             fboutput.IsStoredRegister = IsStoredRegister;
             fboutput.PreferedAddress = PreferedAddress;
             fboutput.TemplateOutpuId = TemplateOutpuId;
-            existFbt.FbOutputs.Add(fboutput);
+            fb.FbOutputs.Add(fboutput);
         }
 
 

@@ -347,15 +347,15 @@ namespace Configurator.Model.DataStorage{
 
 
         //Дублирование в пределах одной схемы
-        internal void DuplicateTo(SchemeItem existFbt, DataModel dm)
+        internal void DuplicateTo(SchemeItem fb, DataModel dm)
         {
             FbVariable newFbVar = new FbVariable() { Id = Guid.NewGuid() };
             dm.FbVariable.AddObject(newFbVar);
 
-            newFbVar.SchemeItemId = existFbt.Id;
+            newFbVar.SchemeItemId = fb.Id;
             newFbVar.IsStoredRegister = IsStoredRegister;
             newFbVar.TemplateVariableId = TemplateVariableId;
-            existFbt.FbVariables.Add(newFbVar);
+            fb.FbVariables.Add(newFbVar);
         }
 
         #region IFbLeg Members
