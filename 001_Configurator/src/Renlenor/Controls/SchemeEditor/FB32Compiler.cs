@@ -285,8 +285,7 @@ namespace Renlenor.Controls.SchemeEditor
                         case DataType.FLOAT:
                             foreach (var v in leg.DefaultValue.ToArray<float>(leg.ArraySize))
                             {
-                                var f = (float)v;
-                                res.Push(f, ref idx, _useBigEndian);
+                                res.Push(v, ref idx, _useBigEndian);
                             }
                             break;
                         case DataType.TIME:
@@ -322,7 +321,7 @@ namespace Renlenor.Controls.SchemeEditor
                     if (leg.Idx.HasValue)
                     {
                         Log("VAR at #{0}", leg.Idx);
-                        res.Push((UInt16)leg.Idx.Value, ref idx, _useBigEndian);
+                        res.Push(leg.Idx.Value, ref idx, _useBigEndian);
                     }
                     else
                     {
@@ -376,7 +375,7 @@ namespace Renlenor.Controls.SchemeEditor
                             {
                                 LogError("Значение по умолчанию ({0}) не влазит в тип UINT_32", leg_.Item1, leg.DefaultValue.AsString);
                             }
-                            res.Push((uint)leg.DefaultValue.AsUInt, ref idx, _useBigEndian);
+                            res.Push(leg.DefaultValue.AsUInt, ref idx, _useBigEndian);
                             break;
                         case DataType.UINT_08:
                             if (leg.DefaultValue.AsInt < 0 || leg.DefaultValue.AsUInt > byte.MaxValue)
@@ -396,7 +395,7 @@ namespace Renlenor.Controls.SchemeEditor
                     if (leg.Idx.HasValue)
                     {
                         Log("VAR at #{0}", leg.Idx);
-                        res.Push((ushort)leg.Idx.Value, ref idx, _useBigEndian);
+                        res.Push(leg.Idx.Value, ref idx, _useBigEndian);
                     }
                     else
                     {
@@ -424,8 +423,7 @@ namespace Renlenor.Controls.SchemeEditor
 
             var forBin = from v in vars
                          where leglist.Contains(v.Item2)
-                         let pr = v
-                         let sortKey = (uint)(((pr.Item2.RegisterType == RegType.Input || pr.Item2.RegisterType == RegType.Const ? 0 : pr.Item2.RegisterType == RegType.Variable ? 1 : pr.Item2.RegisterType == RegType.Output ? 2 : 3) << 24) | (ushort)pr.Item2.Order)
+                         let sortKey = (uint)(((v.Item2.RegisterType == RegType.Input || v.Item2.RegisterType == RegType.Const ? 0 : v.Item2.RegisterType == RegType.Variable ? 1 : v.Item2.RegisterType == RegType.Output ? 2 : 3) << 24) | (ushort)v.Item2.Order)
                          orderby sortKey
                          select v;
 
@@ -623,7 +621,7 @@ namespace Renlenor.Controls.SchemeEditor
 
         private int ExtractFbs(byte[] bytes, ref string err, ref string compiledStruct, ref string schemeStruct, ref int IndexOffset, bool isRuntime, SchemeItemVM[] fbs, Func<bool> continueCondition)
         {
-            int oneByte;
+            int legNum;
             int fbIndex = 0;
             while (continueCondition())
             {
@@ -651,12 +649,12 @@ namespace Renlenor.Controls.SchemeEditor
                 }
                 IndexOffset += 2;
 
-                oneByte = 0;
+                legNum = 0;
                 int legCount = 0;
                 bool stillLeg = false;
                 do
                 {
-                    ExtractLeg(bytes, ref IndexOffset, ref oneByte, ref compiledStruct, out stillLeg);
+                    ExtractLeg(bytes, ref IndexOffset, ref legNum, ref compiledStruct, out stillLeg);
                     legCount++;
                 }
                 while (stillLeg);
