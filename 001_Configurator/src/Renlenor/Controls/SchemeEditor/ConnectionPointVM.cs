@@ -39,7 +39,7 @@ namespace Renlenor.Controls.SchemeEditor
 		bool _isStored;
 		DataType _dataType;
 		bool _isMdbCorrect = true;
-		static Regex tst = new System.Text.RegularExpressions.Regex(@"(?:([^\d]+):)?([\d]+)");
+		static Regex addressRegex = new System.Text.RegularExpressions.Regex(@"(?:([^\d]+):)?([\d]+)");
 
 		public ConnectionPointVM Template { get { return this._template; } }
 
@@ -544,7 +544,7 @@ namespace Renlenor.Controls.SchemeEditor
 				return true;
 			}
 
-			var m = tst.Match(addr);
+			var m = addressRegex.Match(addr);
 			ushort idx;
 
 			if (ushort.TryParse(m.Groups[2].Value, out idx))
@@ -573,13 +573,13 @@ namespace Renlenor.Controls.SchemeEditor
 					_preferredAddress = addr;
 					
 					
-					double rean = idx / 2.0;
-					var nrean = (ushort)Math.Floor(rean);
+					double halfIdx = idx / 2.0;
+					var modbusIdx = (ushort)Math.Floor(halfIdx);
 					
-					IsModbusAddressCorect = rean == nrean;
+					IsModbusAddressCorect = halfIdx == modbusIdx;
 
-					nrean += string.IsNullOrEmpty(PreferredAddressPage) ? minOtherExceptArchive : (ushort)0;
-					_preferredAddressModbus = (string.IsNullOrEmpty(PreferredAddressPage) ? nrean.ToString() : PreferredAddressPage + ":" + nrean.ToString());
+					modbusIdx += string.IsNullOrEmpty(PreferredAddressPage) ? minOtherExceptArchive : (ushort)0;
+					_preferredAddressModbus = (string.IsNullOrEmpty(PreferredAddressPage) ? modbusIdx.ToString() : PreferredAddressPage + ":" + modbusIdx.ToString());
 				}
 				
 				Adress = PreferredAddressValue;
@@ -1151,10 +1151,10 @@ namespace Renlenor.Controls.SchemeEditor
 			{
 				if (this.Direction != Direction.Out)
 					return null;
-				var t = this.FB.Visual.ParentOfType<SchemeEditor>();
-				if (t != null)
+				var editor = this.FB.Visual.ParentOfType<SchemeEditor>();
+				if (editor != null)
 					return
-						t.Model.ConnectionLines.Values.Where(l => l.SourcePoint == this).Select(l => l.
+						editor.Model.ConnectionLines.Values.Where(l => l.SourcePoint == this).Select(l => l.
 							DestinationPoint).OfType<ConnectionPointVM>();
 				return null;
 			}
