@@ -100,28 +100,28 @@ namespace Renlenor.Controls.SchemeEditor
 
 		private void legPropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
-			var legs = sender as ConnectionPointVM;
-			if (legs != null)
+			var leg = sender as ConnectionPointVM;
+			if (leg != null)
 			{
 				switch (e.PropertyName)
 				{
 					case "Name":
 					case "Order":
 						DoUpdateAllLegs();
-						switch (legs.Direction)
+						switch (leg.Direction)
 						{
 							
 							case Direction.In:
 								// если этот Вход пытаются сделать существующим - проигнорить!
-								if (i.Where(v => v.Name == legs.Name).Count()>=2)
-								legs.Id = System.Guid.NewGuid();
+								if (i.Where(v => v.Name == leg.Name).Count()>=2)
+								leg.Id = System.Guid.NewGuid();
 								Fire("Inputs");
 								return;
 
 							case Direction.Out:
 								// если этот выход пытаются сделать существующим - проигнорить!
-								if (o.Where(v => v.Name == legs.Name).Count()>=2)
-									legs.Id = System.Guid.NewGuid();
+								if (o.Where(v => v.Name == leg.Name).Count()>=2)
+									leg.Id = System.Guid.NewGuid();
 
 								Fire("Outputs");
 								break; // или просто - return;
@@ -211,8 +211,7 @@ namespace Renlenor.Controls.SchemeEditor
 		private byte _inputsCount;
 		private byte CheckCount(byte count, byte mincount)
 		{
-			var c = count;
-			if (c == 0 || c < mincount)
+			if (count == 0 || count < mincount)
 				return 0;
 			else
 				return count;
@@ -623,7 +622,7 @@ namespace Renlenor.Controls.SchemeEditor
 
 		public TemplateFB GetDTO()
 		{
-			var t = new TemplateFB()
+			return new TemplateFB()
 			{
 				Inputs = AllInputs.Select(x => x.GetInputTemplateDTO()).ToList(),
 				Outputs = AllOutputs.Select(x => x.GetOutputTemplateDTO()).ToList(),
@@ -641,12 +640,11 @@ namespace Renlenor.Controls.SchemeEditor
 				MinOutputs = MinOutputs,
 				GroupName = _groupName
 			};
-			return t;
 		}
 
 		public FBTemplateVM Duplicate()
 		{
-			var vm = new FBTemplateVM(
+			return new FBTemplateVM(
 				_name,
 				_isRuntime,
 				_minInputs,
@@ -661,7 +659,6 @@ namespace Renlenor.Controls.SchemeEditor
 				this.o.Select(o => o.Duplicate().GetOutputTemplateDTO()),
 				this.v.Select(v => v.Duplicate().GetVariableTemplateDTO())
 				);
-			return vm;
 		}
 		public string Location {
 			get; set;

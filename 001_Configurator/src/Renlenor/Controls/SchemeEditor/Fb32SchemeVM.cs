@@ -256,7 +256,7 @@ namespace Renlenor.Controls.SchemeEditor
                 foreach (var fb in fbs) {
                     try
                     {
-                        this.i++;
+                        this.loadedFbCount++;
                         currentFb = new SchemeItemVM(fb, _templatesDict[fb.TemplateId], this);
                         AddNewFB(currentFb);
                         foreach (var input in fb.Inputs.Where(y => !string.IsNullOrEmpty(y.Output) && y.LinkOutput == null))
@@ -343,7 +343,7 @@ namespace Renlenor.Controls.SchemeEditor
         private int loadedLinkCount;
         private int _connectedLinkCount;
         private int failedLinkCount;
-        private int i;
+        private int loadedFbCount;
 
         public void RemoveConnectionLine(PointVM input)
         {
@@ -744,8 +744,7 @@ namespace Renlenor.Controls.SchemeEditor
         public ISchemeVM Duplicate()
         {
             NewSchemeModel schema = IsLoaded ? GetDTO() : Newtonsoft.Json.JsonConvert.DeserializeObject<NewSchemeModel>(Newtonsoft.Json.JsonConvert.SerializeObject(Schema)); // неоткрытая - копия модели файла
-            Fb32SchemeVM newShem = new Fb32SchemeVM(schema, this._templatesDict?.Values ?? _tmplts);
-            return newShem;
+            return new Fb32SchemeVM(schema, this._templatesDict?.Values ?? _tmplts);
         }
 
         /// <summary>

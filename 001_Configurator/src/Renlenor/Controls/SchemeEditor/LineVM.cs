@@ -164,24 +164,24 @@ namespace Renlenor.Controls.SchemeEditor
 
         private void CheckX(PointVM pt)
         {
-            var maxX1 = Math.Max(dest.Coordinates.X - 10, src.Coordinates.X + 10);
-            if (pt.Coordinates.X > maxX1)
-                pt.Coordinates = new Point(maxX1, pt.Coordinates.Y);
+            var maxX = Math.Max(dest.Coordinates.X - 10, src.Coordinates.X + 10);
+            if (pt.Coordinates.X > maxX)
+                pt.Coordinates = new Point(maxX, pt.Coordinates.Y);
 
-            var maxX2 = Math.Min(dest.Coordinates.X - 10, src.Coordinates.X + 10);
-            if (pt.Coordinates.X < maxX2)
-                pt.Coordinates = new Point(maxX2, pt.Coordinates.Y);
+            var minX = Math.Min(dest.Coordinates.X - 10, src.Coordinates.X + 10);
+            if (pt.Coordinates.X < minX)
+                pt.Coordinates = new Point(minX, pt.Coordinates.Y);
         }
 
         private void CheckY(PointVM pt)
         {
-            var maxY1 = Math.Max(dest.Coordinates.Y - 10, src.Coordinates.Y + 10);
-            if (pt.Coordinates.Y > maxY1)
-                pt.Coordinates = new Point(pt.Coordinates.X, maxY1);
+            var maxY = Math.Max(dest.Coordinates.Y - 10, src.Coordinates.Y + 10);
+            if (pt.Coordinates.Y > maxY)
+                pt.Coordinates = new Point(pt.Coordinates.X, maxY);
 
-            var maxY2 = Math.Min(dest.Coordinates.Y - 10, src.Coordinates.Y + 10);
-            if (pt.Coordinates.Y < maxY2)
-                pt.Coordinates = new Point(pt.Coordinates.X, maxY2);
+            var minY = Math.Min(dest.Coordinates.Y - 10, src.Coordinates.Y + 10);
+            if (pt.Coordinates.Y < minY)
+                pt.Coordinates = new Point(pt.Coordinates.X, minY);
         }
 
         private bool IsTmpLine
