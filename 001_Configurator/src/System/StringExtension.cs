@@ -25,9 +25,7 @@ namespace System
         {
             try
             {
-                Type t = typeof(T);
-                T to = (T)Convert.ChangeType(from, t);
-                return to;
+                return (T)Convert.ChangeType(from, typeof(T));
             }
             catch (Exception)
             {

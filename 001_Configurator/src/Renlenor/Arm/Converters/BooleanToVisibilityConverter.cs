@@ -31,7 +31,7 @@ namespace Renlenor.Arm.Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
 		{
-            return (byte)(Visibility)value == 0 ? true : false;
+            return (Visibility)value == Visibility.Visible;
         } 
 
         #endregion

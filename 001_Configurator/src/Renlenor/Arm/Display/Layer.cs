@@ -85,8 +85,7 @@ namespace Renlenor.Arm.Display
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            var desiredSize = base.MeasureOverride(availableSize);
-            return desiredSize;
+            return base.MeasureOverride(availableSize);
         }
 
         
