@@ -7,7 +7,7 @@ namespace System
 {
     public static class ArrayTools
     {
-        public static string ToBase64(this byte[] array)
+        public static string ToHexString(this byte[] array)
         {
             if (array == null)
                 return String.Empty;
