@@ -196,17 +196,17 @@ namespace Configurator.MainControls {
         }
 
         private void channel_connectionEvent(object sender, ConnectionEventArgs e){
-            EStatus arg1 = EStatus.UNKNOWN_ERROR;
+            EStatus status = EStatus.UNKNOWN_ERROR;
             List<byte[]> outputData = null;
 
-            arg1 = comTransport.Protocol.Unwrap(e.Message, e.SendMessage, comTransport.Command, comTransport.RouteList, comTransport.ReadConfigStream, out outputData);
-            if(arg1 == EStatus.READ_SUCCESFUL || arg1 == EStatus.WRITE_SUCCESFUL) {
+            status = comTransport.Protocol.Unwrap(e.Message, e.SendMessage, comTransport.Command, comTransport.RouteList, comTransport.ReadConfigStream, out outputData);
+            if(status == EStatus.READ_SUCCESFUL || status == EStatus.WRITE_SUCCESFUL) {
                 if(outputData != null) comTransport.ComConnect.AddPacketForSend(outputData);
                 if(!comTransport.ComConnect.isSendFinished) {
                     comTransport.ComConnect.Send();
                     return;
                 } else {
-                    if(arg1 == EStatus.READ_SUCCESFUL) {
+                    if(status == EStatus.READ_SUCCESFUL) {
                         Action a = () => {
                             byte[] arr = new byte[comTransport.ReadConfigStream.Length];
                             comTransport.ReadConfigStream.Position = 0;
@@ -219,14 +219,14 @@ namespace Configurator.MainControls {
                         };
 
                         App.DoItSync(a);
-                    }else if(arg1 == EStatus.WRITE_SUCCESFUL) {
+                    }else if(status == EStatus.WRITE_SUCCESFUL) {
                         App.Unbusy();
                         System.Windows.MessageBox.Show("Конфигурация успешно записана!");
                     }
                 }
-            } else if(arg1 != EStatus.READ_SUCCESFUL && arg1 != EStatus.WRITE_SUCCESFUL) {
+            } else if(status != EStatus.READ_SUCCESFUL && status != EStatus.WRITE_SUCCESFUL) {
                 App.Unbusy();
-                System.Windows.MessageBox.Show("Ошибка при записи конфигурации: \n " + arg1);
+                System.Windows.MessageBox.Show("Ошибка при записи конфигурации: \n " + status);
             }
 
             comTransport.Finalize(channel_connectionEvent);
@@ -284,7 +284,7 @@ namespace Configurator.MainControls {
                     if (item.TopLeft != masterItem.TopLeft) {
                         mess += String.Format("Изменено положение ФБ '{0}' с типом '{1}' с {2} на {3}", masterItem.Name, masterItem.FbType, masterItem.TopLeft, item.TopLeft) + Environment.NewLine;
                     }
-                    if ((object)item.Template != (object)masterItem.Template) {
+                    if (item.Template != masterItem.Template) {
                         mess += String.Format("Изменён шаблон у ФБ '{0}' с типом '{1}' с '{2}' на '{3}' с типом '{4}'. См. отличия в справочнике.", masterItem.Name, masterItem.FbType, masterItem.Template.Name, item.Template.Name, item.FbType) + Environment.NewLine;
                         continue;
                     }
