@@ -91,8 +91,8 @@ namespace Configurator.MainControls
             textBoxAddress.Text = Properties.Settings.Default.WriteAddress;
             textBoxAddress.PreviewTextInput += new TextCompositionEventHandler(textBoxAdress_PreviewTextInput);
             textBoxTimeOut.PreviewTextInput += new TextCompositionEventHandler(textBoxAdress_PreviewTextInput);
-            SaveExpander.IsExpanded = Properties.Settings.Default.LastAction == 1;
-            WriteExpander.IsExpanded = Properties.Settings.Default.LastAction == 2;
+            SaveExpander.IsExpanded = Properties.Settings.Default.LastAction == (int)ConfigActionType.Save;
+            WriteExpander.IsExpanded = Properties.Settings.Default.LastAction == (int)ConfigActionType.Write;
             settingController = new SettingController(textBoxAddress.Text, comboBoxPortName.Text, comboBoxBaudRate.Text, textBoxTimeOut.Text);
             fileTB.Text = Properties.Settings.Default.LastSavePath;
             DataContext = this;
@@ -306,7 +306,7 @@ namespace Configurator.MainControls
                 fs.Flush();
             }
             Properties.Settings.Default.LastSavePath = fileTB.Text;
-            Properties.Settings.Default.LastAction = 1;
+            Properties.Settings.Default.LastAction = (int)ConfigActionType.Save;
             Properties.Settings.Default.Save();
             MessageBox.Show("Сохранение завершено успешно.");
             SavePendingVisibility = Visibility.Collapsed;
@@ -376,7 +376,7 @@ namespace Configurator.MainControls
             Properties.Settings.Default.WriteAddress = textBoxAddress.Text;
             Properties.Settings.Default.ComPort = comboBoxPortName.SelectedItem.ToString();
             Properties.Settings.Default.BaudRate = comboBoxBaudRate.SelectedItem.ToString();
-            Properties.Settings.Default.LastAction = 2;
+            Properties.Settings.Default.LastAction = (int)ConfigActionType.Write;
             Properties.Settings.Default.Save();
         }
 

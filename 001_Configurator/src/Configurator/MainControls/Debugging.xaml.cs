@@ -155,7 +155,7 @@ namespace Configurator.MainControls
             Settings.Default.WriteTimeout = textBoxTimeOut.Text;
             Settings.Default.Save();
 
-            var packets = comTransport.CreatePackets(EAction.READ, (ushort)58, new byte[] { 2 }, true);
+            var packets = comTransport.CreatePackets(EAction.READ, 58, new byte[] { 2 }, true);
             var config = comTransport.CreatePackets(EAction.WRITE, 54, BitConverter.GetBytes(5603), true);
             foreach (var pack in config)
             {

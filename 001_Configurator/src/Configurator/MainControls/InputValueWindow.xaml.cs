@@ -22,7 +22,7 @@ namespace Configurator.MainControls
         {
             InitializeComponent();
             CurrentValueBox.Text = (string)cpv.CurrentValue;
-            resultValue = (object)cpv.CurrentValue;
+            resultValue = cpv.CurrentValue;
 
             CurrentValueBox.PreviewTextInput += CurrentValueBox_PreviewTextInput;
             CurrentValueBox.Focus();
