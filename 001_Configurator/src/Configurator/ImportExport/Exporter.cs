@@ -119,10 +119,10 @@ namespace Configurator.ImportExport
 			if (string.IsNullOrEmpty(fn))
 			{
 				fn = Path.Combine(Settings.Default.SchemesPath, schema.Name + fileExt);
-				var obsDir = new FileInfo(fn);
-				if (!obsDir.Directory.Exists)
-					obsDir.Directory.Create();
-				fn = GenerateFileNameIndex(obsDir, " — Копия");
+				var newFile = new FileInfo(fn);
+				if (!newFile.Directory.Exists)
+					newFile.Directory.Create();
+				fn = GenerateFileNameIndex(newFile, " — Копия");
 				isnameNotChanged = true;
 			}
 

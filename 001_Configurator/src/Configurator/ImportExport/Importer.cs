@@ -71,7 +71,7 @@ namespace Configurator.ImportExport
       try
       {
         var content = Encoding.Default.GetString(bcontent);
-        result = (NewSchemeModel)JsonConvert.DeserializeObject<NewSchemeModel>(content);
+        result = JsonConvert.DeserializeObject<NewSchemeModel>(content);
       }
       catch (Exception ex)
       {

@@ -15,9 +15,9 @@ namespace Configurator.ImportExport.ConfigReverse
             this.legs = legs;
         }
         private List<BodyLegs> legs;
-        public List<BodyLegs> Input { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Input || v.RegType == Enums.RegType.Const).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
-        public List<BodyLegs> Output { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Output).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
-        public List<BodyLegs> Variable { get { return legs.Where<BodyLegs>(v => v.RegType == Enums.RegType.Variable).OrderBy<BodyLegs, byte>(v => v.Order).ToList<BodyLegs>(); } }
+        public List<BodyLegs> Input { get { return legs.Where(v => v.RegType == Enums.RegType.Input || v.RegType == Enums.RegType.Const).OrderBy(v => v.Order).ToList(); } }
+        public List<BodyLegs> Output { get { return legs.Where(v => v.RegType == Enums.RegType.Output).OrderBy(v => v.Order).ToList(); } }
+        public List<BodyLegs> Variable { get { return legs.Where(v => v.RegType == Enums.RegType.Variable).OrderBy(v => v.Order).ToList(); } }
         public int CodeFb { get { return codeFB; } }
         public bool IsRunTime { get { return isRunTime; } }
     }
