@@ -66,7 +66,7 @@ namespace Configurator.FbCompiler
             {
                 {
                     CRC = (UInt16)((byte)(CRC >> 8) | (CRC << 8));
-                    CRC ^= (byte)arr[i];
+                    CRC ^= arr[i];
                     CRC ^= (UInt16)((byte)(CRC & 0xff) >> 4);
                     CRC ^= (UInt16)(CRC << 8 << 4);
                     CRC ^= (UInt16)((CRC & 0xff) << 4 << 1);
