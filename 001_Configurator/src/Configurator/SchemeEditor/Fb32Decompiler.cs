@@ -184,7 +184,7 @@ namespace Configurator.SchemeEditor
                 for (int j = 0; j < fb.Inputs.Count(); j++)
                 {
                     if (inputs[j].RegType == RegType.Const)
-                        fb.Inputs.ElementAt(j).CurrentValue = fbs[i].Input[j].IsArray ? (Variant)fbs[i].Input[j].Values : (Variant)(double)fbs[i].Input[j].Value;
+                        fb.Inputs.ElementAt(j).CurrentValue = fbs[i].Input[j].IsArray ? (Variant)fbs[i].Input[j].Values : (Variant)fbs[i].Input[j].Value;
                     else
                         fb.Inputs.ElementAt(j).Adress = (ushort)fbs[i].Input[j].Value;
                 }
@@ -199,10 +199,10 @@ namespace Configurator.SchemeEditor
                 {
                     if ((!leg.Adress.HasValue) && string.IsNullOrWhiteSpace(leg.PreferredAddress))
                     {
-                        var id = model.ConnectionLines.Values.FirstOrDefault(v => v.SourcePoint == leg) as LineVM;
-                        if (id != null && id.DestinationPoint is ConnectionPointVM)
+                        var line = model.ConnectionLines.Values.FirstOrDefault(v => v.SourcePoint == leg) as LineVM;
+                        if (line != null && line.DestinationPoint is ConnectionPointVM)
                         {
-                            leg.Adress = (id.DestinationPoint as ConnectionPointVM).Adress;
+                            leg.Adress = (line.DestinationPoint as ConnectionPointVM).Adress;
                         }
                     }
                 }
