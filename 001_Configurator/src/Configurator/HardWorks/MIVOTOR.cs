@@ -390,7 +390,7 @@ namespace Configurator.HardWorks
             byte[] packet;
             //Пакет с переключением окна с 0 регистра-CONFIG_REGISTER на регистр LENGTH_CONFIG_REGISTER
 
-            byte byte1 = 0;
+            byte readLength = 0;
 
             byte[] datagramm;
 
@@ -399,11 +399,11 @@ namespace Configurator.HardWorks
             packetList.Add(packet);
             while (bytesLength > 0)
             {
-                byte1 = (byte)(bytesLength < 64 ? bytesLength : 64);
-                datagramm = new byte[] { (byte)(0x7C), (byte)0x03, byte1 };
+                readLength = (byte)(bytesLength < 64 ? bytesLength : 64);
+                datagramm = new byte[] { (byte)(0x7C), (byte)0x03, readLength };
                 packet = createPacket(routeList, datagramm, EAction.READ);
                 packetList.Add(packet);
-                bytesLength -= byte1;
+                bytesLength -= readLength;
             }
             return packetList;
         }
