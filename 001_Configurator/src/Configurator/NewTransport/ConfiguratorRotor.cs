@@ -28,8 +28,7 @@ namespace Configurator.NewTransport
             {
                 finishedCommand.Callback(finishedCommand);
             }
-            CallbackTask result = _queries.Count > 0 ? _queries.Dequeue() : null;
-            return result;
+            return _queries.Count > 0 ? _queries.Dequeue() : null;
         }
         protected override CallbackTask DoGetNextQueueCommand(MivotorMwNetVar<ComSettings> task)
         {
