@@ -107,7 +107,7 @@ namespace Configurator.NewTransport
                             ArrayLength = 1, 
                             Controller = ctrl, 
                             DataType = "UInt16", 
-                            NetVarIndex = 73
+                            NetVarIndex = M12Controller<ComSettings>.NetVarsCountIndex
                         }
                     }
                 },
