@@ -122,7 +122,7 @@ namespace Configurator.ImportExport
 
 			template.PropertyChanged += Template_PropertyChanged;
 
-			this.i.Clear();
+			this._allInputs.Clear();
 			if (inputs != null)
 			{
 				var @in = from ip in template.AllInputs.OrderBy(ip => ip.Order)
@@ -163,12 +163,12 @@ namespace Configurator.ImportExport
 					});
 				foreach (var vm in ins.Select(kvp => new ConnectionPointVM(this /*parent*/, kvp.Value /*dto data*/, kvp.Key /*template*/)))
 				{
-					this.i.Add(vm);
+					this._allInputs.Add(vm);
 				}
 			}
 			this.Fire("Inputs");
 
-			this.o.Clear();
+			this._allOutputs.Clear();
 			if (outputs != null)
 			{
 				var ot = from op in template.AllOutputs.OrderBy(op => op.Order)
@@ -207,12 +207,12 @@ namespace Configurator.ImportExport
 					});
 				foreach (var vm in ous.Select(kvp => new ConnectionPointVM(this /*parent*/, kvp.Value /*dto data*/, kvp.Key /*template*/)))
 				{
-					this.o.Add(vm);
+					this._allOutputs.Add(vm);
 				}
 			}
 			this.Fire("Outputs");
 
-			this.v.Clear();
+			this._allVariables.Clear();
 			if (variables != null)
 			{
 				var vs = template.Variables.
@@ -222,7 +222,7 @@ namespace Configurator.ImportExport
 
 				foreach (var vm in vs.Select(kvp => new ConnectionPointVM(this /*parent*/, kvp.Value /*dto data*/, kvp.Key /*template*/)))
 				{
-					this.v.Add(vm);
+					this._allVariables.Add(vm);
 				}
 			}
 
@@ -285,18 +285,18 @@ namespace Configurator.ImportExport
 			Description = fbvm.Description;
 
 			// Copy input legs from the template
-			this.i.Clear();
-			this.i.AddRange(fbvm.Inputs.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetInputTemplateDTO(), x)));
+			this._allInputs.Clear();
+			this._allInputs.AddRange(fbvm.Inputs.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetInputTemplateDTO(), x)));
 			this.Fire("Inputs");
 
 			// Copy output legs from the template
-			this.o.Clear();
-			this.o.AddRange(fbvm.Outputs.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetOutputTemplateDTO(), x)));
+			this._allOutputs.Clear();
+			this._allOutputs.AddRange(fbvm.Outputs.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetOutputTemplateDTO(), x)));
 			this.Fire("Outputs");
 
 			// Copy variables legs from the template
-			this.v.Clear();
-			this.v.AddRange(fbvm.Variables.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetVariableTemplateDTO(), x)));
+			this._allVariables.Clear();
+			this._allVariables.AddRange(fbvm.Variables.OrderBy(x => x.Order).Select(x => new ConnectionPointVM(this, x.GetVariableTemplateDTO(), x)));
 			this.Fire("Variables");
 
 			// important  Update All legs before Changes line position
@@ -350,13 +350,13 @@ namespace Configurator.ImportExport
 					break;
 
 				case "InputsCount":
-					if (t.AllInputs.Count() < i.Count())
+					if (t.AllInputs.Count() < _allInputs.Count())
 					{
-						foreach (var item in i.ToList())
+						foreach (var item in _allInputs.ToList())
 						{
 							if (!t.AllInputs.Contains(item.Template))
 							{
-								i.Remove(item);
+								_allInputs.Remove(item);
 							}
 						}
 						if (t.InputsCount < InputsCount)
@@ -368,9 +368,9 @@ namespace Configurator.ImportExport
 					{
 						foreach (var tmpl in Template.AllInputs)
 						{
-							if (!i.Any(x => x.Template == tmpl))
+							if (!_allInputs.Any(x => x.Template == tmpl))
 							{
-								i.Add(new ConnectionPointVM(this, tmpl));
+								_allInputs.Add(new ConnectionPointVM(this, tmpl));
 							}
 						}
 					}
@@ -378,13 +378,13 @@ namespace Configurator.ImportExport
 					break;
 
 				case "OutputsCount":
-					if (t.AllOutputs.Count() < o.Count())
+					if (t.AllOutputs.Count() < _allOutputs.Count())
 					{
-						foreach (var item in o.ToList())
+						foreach (var item in _allOutputs.ToList())
 						{
 							if (!t.AllOutputs.Contains(item.Template))
 							{
-								o.Remove(item);
+								_allOutputs.Remove(item);
 							}
 						}
 						if (t.OutputsCount < OutputsCount)
@@ -396,9 +396,9 @@ namespace Configurator.ImportExport
 					{
 						foreach (var tmpl in Template.AllOutputs)
 						{
-							if (!o.Any(x => x.Template == tmpl))
+							if (!_allOutputs.Any(x => x.Template == tmpl))
 							{
-								o.Add(new ConnectionPointVM(this, tmpl));
+								_allOutputs.Add(new ConnectionPointVM(this, tmpl));
 							}
 						}
 					}
@@ -530,9 +530,9 @@ namespace Configurator.ImportExport
 		{
 			var result = new SchemeItemVM(Name, IsRuntime, MinInputs, MinOutputs, InputsCount, OutputsCount, Color, FbType,
 				Description, null, null, null, Template, (int)TopLeft.X, (int)TopLeft.Y, UserNote, Order, scheme);
-			result.i.AddRange(i.Select(ip => new ConnectionPointVM(result, ip.GetInputDTO(), ip.Template) { Id = Guid.NewGuid() }));
-			result.o.AddRange(o.Select(op => new ConnectionPointVM(result, op.GetOutputDTO(), op.Template) { Id = Guid.NewGuid() }));
-			result.v.AddRange(v.Select(vp => new ConnectionPointVM(result, vp.GetVariableDTO(), vp.Template) { Id = Guid.NewGuid() }));
+			result._allInputs.AddRange(_allInputs.Select(ip => new ConnectionPointVM(result, ip.GetInputDTO(), ip.Template) { Id = Guid.NewGuid() }));
+			result._allOutputs.AddRange(_allOutputs.Select(op => new ConnectionPointVM(result, op.GetOutputDTO(), op.Template) { Id = Guid.NewGuid() }));
+			result._allVariables.AddRange(_allVariables.Select(vp => new ConnectionPointVM(result, vp.GetVariableDTO(), vp.Template) { Id = Guid.NewGuid() }));
 			result.MinInputs = this.MinInputs;
 			result.MinOutputs = this.MinOutputs;
 			result.InputsCount = this.InputsCount;

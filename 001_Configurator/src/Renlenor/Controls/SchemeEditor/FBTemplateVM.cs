@@ -68,19 +68,19 @@ namespace Renlenor.Controls.SchemeEditor
 
 			GroupName = groupName;
 
-			i.Clear();
+			_allInputs.Clear();
 			if (inputs != null)
-				i.AddRange(inputs.OrderBy(ou => ou.Order).Select(x => new ConnectionPointVM(this, x)));
+				_allInputs.AddRange(inputs.OrderBy(ou => ou.Order).Select(x => new ConnectionPointVM(this, x)));
 			Fire("Inputs");
 
-			o.Clear();
+			_allOutputs.Clear();
 			if (outputs != null)
-				o.AddRange(outputs.OrderBy(ou=>ou.Order).Select(x => new ConnectionPointVM(this, x)));
+				_allOutputs.AddRange(outputs.OrderBy(ou=>ou.Order).Select(x => new ConnectionPointVM(this, x)));
 			Fire("Outputs");
 
-			v.Clear();
+			_allVariables.Clear();
 			if(variables!=null)
-			v.AddRange(variables.OrderBy(ou => ou.Order).Select(x => new ConnectionPointVM(this, x)));
+			_allVariables.AddRange(variables.OrderBy(ou => ou.Order).Select(x => new ConnectionPointVM(this, x)));
 			Fire("Variables");
 
 			DoUpdateAllLegs();
@@ -113,14 +113,14 @@ namespace Renlenor.Controls.SchemeEditor
 							
 							case Direction.In:
 								// если этот Вход пытаются сделать существующим - проигнорить!
-								if (i.Where(v => v.Name == leg.Name).Count()>=2)
+								if (_allInputs.Where(v => v.Name == leg.Name).Count()>=2)
 								leg.Id = System.Guid.NewGuid();
 								Fire("Inputs");
 								return;
 
 							case Direction.Out:
 								// если этот выход пытаются сделать существующим - проигнорить!
-								if (o.Where(v => v.Name == leg.Name).Count()>=2)
+								if (_allOutputs.Where(v => v.Name == leg.Name).Count()>=2)
 									leg.Id = System.Guid.NewGuid();
 
 								Fire("Outputs");
@@ -159,7 +159,7 @@ namespace Renlenor.Controls.SchemeEditor
 				if (value != _minInputs)
 				{
 					//	Min Количество Видимых Входов
-					byte maxInputsVisible = (byte)i.Count;
+					byte maxInputsVisible = (byte)_allInputs.Count;
 					if (value > maxInputsVisible)
 						value = maxInputsVisible;
 					
@@ -187,7 +187,7 @@ namespace Renlenor.Controls.SchemeEditor
 				if (value != _minOutputs)
 				{
 					// Min Количество Видимых Выходов.
-					byte maxMinOutputsVisible = (byte)o.Count;
+					byte maxMinOutputsVisible = (byte)_allOutputs.Count;
 					if (value > maxMinOutputsVisible)
 						value = maxMinOutputsVisible;
 
@@ -230,8 +230,8 @@ namespace Renlenor.Controls.SchemeEditor
 				// это чтобы не сохранялись в БФ ноги которых там уже нету.
 				// фактически, ноги назад вернуться не могут пока отсутствует функционал удаления.
 				// удаляться ноги могут после редактирования кода или бфа-шаблона, обычно.
-				if (value > i.Count)
-					value = (byte)i.Count; 
+				if (value > _allInputs.Count)
+					value = (byte)_allInputs.Count; 
 				
 				if (value != InputsCount)
 				{
@@ -251,8 +251,8 @@ namespace Renlenor.Controls.SchemeEditor
 				if (value < MinOutputs)
 					value = MinOutputs;
 
-				if (value > o.Count)
-					value = (byte)o.Count;
+				if (value > _allOutputs.Count)
+					value = (byte)_allOutputs.Count;
 
 				if (value != OutputsCount)
 				{
@@ -298,26 +298,26 @@ namespace Renlenor.Controls.SchemeEditor
 				}
 			}
 		}
-		protected ObservableCollection<ConnectionPointVM> i = new ObservableCollection<ConnectionPointVM>();
+		protected ObservableCollection<ConnectionPointVM> _allInputs = new ObservableCollection<ConnectionPointVM>();
 		public IEnumerable<ConnectionPointVM> Inputs {
-			get { return i.OrderBy(inp => inp.Order).Take(InputsCount); }
+			get { return _allInputs.OrderBy(inp => inp.Order).Take(InputsCount); }
 		}
 		internal IEnumerable<ConnectionPointVM> AllInputs {
-			get { return i; }
+			get { return _allInputs; }
 		}
-		protected ObservableCollection<ConnectionPointVM> o = new ObservableCollection<ConnectionPointVM>();
+		protected ObservableCollection<ConnectionPointVM> _allOutputs = new ObservableCollection<ConnectionPointVM>();
 		public IEnumerable<ConnectionPointVM> Outputs {
-			get { return o.OrderBy(outp => outp.Order).Take(OutputsCount); }
+			get { return _allOutputs.OrderBy(outp => outp.Order).Take(OutputsCount); }
 		}
 		internal IEnumerable<ConnectionPointVM> AllOutputs {
-			get { return o; }
+			get { return _allOutputs; }
 		}
-		protected ObservableCollection<ConnectionPointVM> v = new ObservableCollection<ConnectionPointVM>();
+		protected ObservableCollection<ConnectionPointVM> _allVariables = new ObservableCollection<ConnectionPointVM>();
 		/// <summary>
 		/// Переменные
 		/// </summary>
 		public IEnumerable<ConnectionPointVM> Variables {
-			get { return v.OrderBy(vars => vars.Name);}
+			get { return _allVariables.OrderBy(vars => vars.Name);}
 		}
 
 		// соединения
@@ -330,7 +330,7 @@ namespace Renlenor.Controls.SchemeEditor
 			if (AllLegs != null)
 				AllLegs.CollectionChanged -= AllLegs_CollectionChanged;
 			AllLegs = new ObservableCollection<ConnectionPointVM>(
-				(o.OrderBy(p=>p.Order)).Concat(v.OrderBy(p=>p.Name)).Concat(i.OrderBy(p=>p.Order)));
+				(_allOutputs.OrderBy(p=>p.Order)).Concat(_allVariables.OrderBy(p=>p.Name)).Concat(_allInputs.OrderBy(p=>p.Order)));
 			AllLegs.CollectionChanged += AllLegs_CollectionChanged;
 			foreach (var leg in AllLegs)
 			{
@@ -360,7 +360,7 @@ namespace Renlenor.Controls.SchemeEditor
 			{
 				foreach (ConnectionPointVM item in e.OldItems)
 				{
-					if (i.Remove(item))
+					if (_allInputs.Remove(item))
 					{
 						restoreOrder(AllInputs, item.Order);
 						Fire(() => Inputs);
@@ -368,7 +368,7 @@ namespace Renlenor.Controls.SchemeEditor
 						Fire(() => InputsCount);
 					}
 
-					if (o.Remove(item))
+					if (_allOutputs.Remove(item))
 					{
 						restoreOrder(AllOutputs, item.Order);
 						Fire(() => Outputs);
@@ -376,7 +376,7 @@ namespace Renlenor.Controls.SchemeEditor
 						Fire(() => OutputsCount);
 					}
 
-					if (v.Remove(item))
+					if (_allVariables.Remove(item))
 					{
 						restoreOrder(Variables, item.Order);
 					}
@@ -388,11 +388,11 @@ namespace Renlenor.Controls.SchemeEditor
 		}
 
 		public virtual void Unload() {
-			foreach (var leg in i.Concat(o).Concat(v))
+			foreach (var leg in _allInputs.Concat(_allOutputs).Concat(_allVariables))
 				leg.Unload();
-			i.Clear();
-			o.Clear();
-			v.Clear();
+			_allInputs.Clear();
+			_allOutputs.Clear();
+			_allVariables.Clear();
 			AllLegs.CollectionChanged -= AllLegs_CollectionChanged;
 			AllLegs.Clear();
 		}
@@ -509,12 +509,12 @@ namespace Renlenor.Controls.SchemeEditor
 			switch (connectionPointVM.Direction)
 			{
 				case Direction.In:
-					var iindex = i.IndexOf(connectionPointVM);
+					var iindex = _allInputs.IndexOf(connectionPointVM);
 					if (InputsCount <= iindex)
 						InputsCount = (byte)(iindex + 1);
 					break;
 				case Direction.Out:
-					var oindex = o.IndexOf(connectionPointVM);
+					var oindex = _allOutputs.IndexOf(connectionPointVM);
 					if (OutputsCount <= oindex)
 						OutputsCount = (byte)(oindex + 1);
 					break;
@@ -524,7 +524,7 @@ namespace Renlenor.Controls.SchemeEditor
 		public void AddNewInput()
 		{
 			int order=0;
-			if (i.Count > 0)
+			if (_allInputs.Count > 0)
 				order = AllInputs.Max(m => m.Order) + 1;
 			
 			var templateInp = new TemplateInput()
@@ -537,8 +537,8 @@ namespace Renlenor.Controls.SchemeEditor
 				Id = Guid.NewGuid()
 			};
 			bool IsMax = InputsCount == AllInputs.Count();
-			i.Add(new ConnectionPointVM(this, templateInp));
-			i.Last().PropertyChanged += legPropertyChanged;
+			_allInputs.Add(new ConnectionPointVM(this, templateInp));
+			_allInputs.Last().PropertyChanged += legPropertyChanged;
 			if (IsMax)
 				InputsCount += 1;
 			Fire(() => MinInputs);
@@ -549,7 +549,7 @@ namespace Renlenor.Controls.SchemeEditor
 		public void AddNewOutput()
 		{
 			var order = 0;
-			if (o.Count > 0)
+			if (_allOutputs.Count > 0)
 					order = AllOutputs.Max(m => m.Order) + 1;
 			var templateOut = new TemplateOutput()
 			{
@@ -560,8 +560,8 @@ namespace Renlenor.Controls.SchemeEditor
 				Id = Guid.NewGuid()
 			};
 			bool IsMax = OutputsCount == AllOutputs.Count();
-			o.Add(new ConnectionPointVM(this, templateOut));
-			o.Last().PropertyChanged += legPropertyChanged;
+			_allOutputs.Add(new ConnectionPointVM(this, templateOut));
+			_allOutputs.Last().PropertyChanged += legPropertyChanged;
 			if (IsMax)
 				OutputsCount += 1;
 			Fire(() => MinOutputs);
@@ -572,7 +572,7 @@ namespace Renlenor.Controls.SchemeEditor
 		public void AddNewVariable()
 		{
 			int order=0;
-			if (v.Count > 0)
+			if (_allVariables.Count > 0)
 				order = Variables.Max(variable => variable.Order) + 1;
 			var prevar = new TemplateVariable()
 			{
@@ -581,8 +581,8 @@ namespace Renlenor.Controls.SchemeEditor
 				Id = Guid.NewGuid(),
 				Order = (byte)order
 			};
-			v.Add(new ConnectionPointVM(this, prevar));
-			v.Last().PropertyChanged += legPropertyChanged;
+			_allVariables.Add(new ConnectionPointVM(this, prevar));
+			_allVariables.Last().PropertyChanged += legPropertyChanged;
 			DoUpdateAllLegs();
 		}
 
@@ -601,13 +601,13 @@ namespace Renlenor.Controls.SchemeEditor
 			switch (pointvm.Direction)
 			{
                 case Direction.In:
-                    i.Add(pointvm);
+                    _allInputs.Add(pointvm);
                     break;
                 case Direction.Out:
-					o.Add(pointvm);
+					_allOutputs.Add(pointvm);
                     break;
                 case Direction.None:
-					v.Add(pointvm);
+					_allVariables.Add(pointvm);
                     break;
                 default:
 					throw new InvalidOperationException("Configurator: Undeclared leg type!");
@@ -655,9 +655,9 @@ namespace Renlenor.Controls.SchemeEditor
 				FbType,
 				_description,
 				_groupName,
-				this.i.Select(i => i.Duplicate().GetInputTemplateDTO()),
-				this.o.Select(o => o.Duplicate().GetOutputTemplateDTO()),
-				this.v.Select(v => v.Duplicate().GetVariableTemplateDTO())
+				this._allInputs.Select(i => i.Duplicate().GetInputTemplateDTO()),
+				this._allOutputs.Select(o => o.Duplicate().GetOutputTemplateDTO()),
+				this._allVariables.Select(v => v.Duplicate().GetVariableTemplateDTO())
 				);
 		}
 		public string Location {
@@ -675,7 +675,7 @@ namespace Renlenor.Controls.SchemeEditor
 		{
 			switch(leg.Direction){
 				case Direction.In:
-					if (i.Remove(leg)){
+					if (_allInputs.Remove(leg)){
 						DoUpdateAllLegs();
 						Fire(() => AllInputs);
 						Fire(() => Inputs);
@@ -684,7 +684,7 @@ namespace Renlenor.Controls.SchemeEditor
 					}
 					break;
 				case Direction.Out:
-					if (o.Remove(leg)){
+					if (_allOutputs.Remove(leg)){
 						DoUpdateAllLegs();
 						Fire(() => AllOutputs);
 						Fire(() => Outputs);
@@ -693,7 +693,7 @@ namespace Renlenor.Controls.SchemeEditor
 					}
 					break;
 				case Direction.None:
-					if (v.Remove(leg)){
+					if (_allVariables.Remove(leg)){
 						DoUpdateAllLegs();
 						Fire(() => Variables);
 						return true;
